@@ -1,0 +1,21 @@
+using System.Web;
+using System.Web.Http;
+
+namespace ePracownik
+{
+	public class WebApiApplication : System.Web.HttpApplication
+	{
+		/// <summary>
+		/// Web API routes and formatters are set up before logging starts, so errors thrown while
+		/// registering are not written through the custom logger.
+		/// </summary>
+		protected void Application_Start()
+		{
+			GlobalConfiguration.Configure(WebApiConfig.Register);
+
+		   // Logging is given the physical root path of the web application.
+		   ePracownik_out.Logging.CustomLogging.Initialize(Server.MapPath("~"));
+
+		}
+	}
+}
