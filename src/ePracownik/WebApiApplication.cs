@@ -11,7 +11,9 @@ namespace ePracownik
 		/// </summary>
 		protected void Application_Start()
 		{
+			SwaggerConfig.Register();
 			GlobalConfiguration.Configure(WebApiConfig.Register);
+			ePracownik_out.Helpers.WebAPIConfig.Load();
 
 		   // Logging is given the physical root path of the web application.
 		   ePracownik_out.Logging.CustomLogging.Initialize(Server.MapPath("~"));

@@ -262,7 +262,7 @@ namespace mxKD
 		/// TypWartosci.
 		/// </summary>
 		[System.Runtime.InteropServices.DispIdAttribute(7)]
-		object Wartosc { [System.Runtime.InteropServices.DispIdAttribute(7)] [return: System.Runtime.InteropServices.MarshalAs(UnmanagedType.Struct)] get; [System.Runtime.InteropServices.DispIdAttribute(7)] [param: System.Runtime.InteropServices.InAttribute(), System.Runtime.InteropServices.MarshalAs(UnmanagedType.Struct)] set; }
+		dynamic Wartosc { [System.Runtime.InteropServices.DispIdAttribute(7)] [return: System.Runtime.InteropServices.MarshalAs(UnmanagedType.Struct)] get; [System.Runtime.InteropServices.DispIdAttribute(7)] [param: System.Runtime.InteropServices.InAttribute(), System.Runtime.InteropServices.MarshalAs(UnmanagedType.Struct)] set; }
 	}
 	/// <summary>
 	/// A dictionary-based HR value; it is selected by NumerWartosc rather than written directly,
@@ -288,7 +288,7 @@ namespace mxKD
 		/// instead.
 		/// </summary>
 		[System.Runtime.InteropServices.DispIdAttribute(8)]
-		object Wartosc { [System.Runtime.InteropServices.DispIdAttribute(8)] [return: System.Runtime.InteropServices.MarshalAs(UnmanagedType.Struct)] get; }
+		dynamic Wartosc { [System.Runtime.InteropServices.DispIdAttribute(8)] [return: System.Runtime.InteropServices.MarshalAs(UnmanagedType.Struct)] get; }
 		/// <summary>
 		/// Number of the selected entry in the dictionary; setting it changes which value Wartosc
 		/// returns.

@@ -573,63 +573,6 @@ namespace ePracownik_out.Data
             });
         }
 
-        /// <summary>
-        /// Returns the orders whose template belongs to the set produced by GetCapitalTemplates for
-        /// the given dates. Status is Active when status_main is between 3 and 98 inclusive, and
-        /// active is 1 only when status_main equals 1.
-        /// </summary>
-        public async Task<List<DictionaryElement>> GetOrdersDictionary(string kipConnectionString, string startDate, string endDate)
-        {
-            return await Task.Factory.StartNew(() =>
-            {
-                using (SqlConnection kipConnection = new SqlConnection(kipConnectionString))
-                {
-                    kipConnection.Open();
-
-                    string query =
-                        $"SELECT [STAN_ZL].[id] , " +
-                        "CASE WHEN ([STAN_ZL].status_main > 2 and [STAN_ZL].status_main<99) THEN 'Active' ELSE 'Unactive' END AS [status] , " +
-                        "CASE WHEN [STAN_ZL].status_main = 1 THEN 1                       ELSE 0         END AS [active] , " +
-                        "[STAN_ZL].[numer] , " +
-                        "[STAN_ZL].[nazwa] , " +
-                        "[STAN_ZL].[opis] , " +
-                        "[ARTYKULY].[nazwa] AS [article] , " +
-                        "[STAN_ZL].[data_mod] AS [modified_on] , " +
-                        "[STAN_ZL].[wzorzec] AS [template] FROM KD.STAN_ZL AS STAN_ZL JOIN KD.WZORCE AS WZORCE ON STAN_ZL.WZORZEC = WZORCE.ID LEFT OUTER JOIN KD.ARTYKULY AS ARTYKULY ON STAN_ZL.ARTYKUL = ARTYKULY.ID WHERE [WZORCE].id IN ({GetCapitalTemplates(startDate,endDate)})";
-
-                    SqlCommand kipCommand = new SqlCommand(query, kipConnection);
-                    kipCommand.CommandTimeout = 120;
-                    // The query text contains no @StartDate or @EndDate, so these parameters have
-                    // no effect on the rows returned. The dates reach the query only through the
-                    // inlined template list.
-                    kipCommand.Parameters.AddWithValue("StartDate", startDate);
-                    kipCommand.Parameters.AddWithValue("EndDate", endDate);
-
-                    List<DictionaryElement> payrollValues = new List<DictionaryElement>();
-
-                    SqlDataReader reader = kipCommand.ExecuteReader();
-
-                    while (reader.Read())
-                    {
-                        DictionaryElement dictionaryElement = new DictionaryElement();
-                        dictionaryElement.foreignId = Convert.ToInt32(reader["id"]);
-                        dictionaryElement.status = Convert.ToString(reader["status"]);
-                        dictionaryElement.active = Convert.ToInt32(reader["active"]);
-                        dictionaryElement.number = Convert.ToString(reader["numer"]);
-                        dictionaryElement.name = Convert.ToString(reader["nazwa"]);
-                        dictionaryElement.description = Convert.ToString(reader["opis"]);
-                        // The article comes from a LEFT JOIN, so it may be DBNull, and
-                        // Convert.ToString turns that into an empty string.
-                        dictionaryElement.article = Convert.ToString(reader["article"]);
-                        dictionaryElement.modificationDate = Convert.ToDateTime(reader["modified_on"]);
-                        dictionaryElement.template = Convert.ToString(reader["template"]);
-                        payrollValues.Add(dictionaryElement);
-                    }
-                    reader.Close();
-                    return payrollValues;
-                }
-            });
-        }
        
 
         #region R2PLATNIK

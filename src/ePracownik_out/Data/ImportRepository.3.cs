@@ -559,6 +559,22 @@ namespace ePracownik_out.Data
         }
         //koniec sprawdzenia 
 
+        /// <summary>
+        /// Składniki kadrowe programu płacowego ze słownikami.
+        /// </summary>
+        public (HRComponent, HttpStatusCode) GetR2HRComponents(R2PlatnikConnectionModel connectionParams)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// Wartości składników kadrowych pracowników w programie płacowym.
+        /// </summary>
+        public List<HRComponentValues> GetR2PHRComponentsValues(R2PlatnikConnectionModel connectionParams)
+        {
+            throw new NotImplementedException();
+        }
+
         private Dictionary<int, string> GetDictionary(string query, bool bin)
         {
             Dictionary<int, string> collection = new Dictionary<int, string>();

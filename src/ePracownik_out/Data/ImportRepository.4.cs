@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 
 namespace ePracownik_out.Data
 {
-    public class ImportRepository
+    public partial class ImportRepository
     {
         /// <summary>
         /// Reads component values for periods lying wholly inside the date range and keeps only

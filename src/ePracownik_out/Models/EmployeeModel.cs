@@ -33,5 +33,11 @@ namespace ePracownik_out.Models
         public int Komorka3Id { get; set; }
         public string Komorka4 { get; set; }
         public int Komorka4Id { get; set; }
+        /// <summary>
+        /// Identyfikator, nazwa i skrót działu odczytane przez ImportRepository.GetEmployees.
+        /// </summary>
+        public int foreignId { get; set; }
+        public string name { get; set; }
+        public string login { get; set; }
     }
 }

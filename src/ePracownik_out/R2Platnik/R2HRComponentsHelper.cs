@@ -121,7 +121,7 @@ namespace ePracownik_out.R2Platnik
         /// Day-kind ids repeat: each hourly variant (900 50–58 range) shares its id with the
         /// matching daily entry. For example, 90035 and 90050 both use 0.
         /// </summary>
-        public static Dictionary<int, (string, string, int)> HREventDefinitions = new Dictionary<int, (string, string, int)>()
+        public static Dictionary<int, (string ComponentName, string ComponentShortcut, int Id)> HREventDefinitions = new Dictionary<int, (string, string, int)>()
         {
             { 90035, ("Urlop wypoczynkowy", "UW", 0) },
             { 90036, ("Urlop wypoczynkowy na żądanie", "UŻ", 5) },
@@ -152,7 +152,7 @@ namespace ePracownik_out.R2Platnik
         /// usprawiedliwiona" gets 3 + 100000 = 100003, so callers of GetAbsenceDefinitionId must
         /// pass the offset value, not 3.
         /// </summary>
-        public static Dictionary<int, (string, string, int)> HRAbsenceDefinitions = new Dictionary<int, (string, string, int)>()
+        public static Dictionary<int, (string ComponentName, string ComponentShortcut, int Id)> HRAbsenceDefinitions = new Dictionary<int, (string, string, int)>()
         {
             { 90059, ("Urlop bezpłatny", "NUB", (0 + NieobecnosciIncrementation)) },
             { 90060, ("Urlop wychowawczy", "NUW", (1 + NieobecnosciIncrementation)) },
