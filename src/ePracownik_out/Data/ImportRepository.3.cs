@@ -132,7 +132,7 @@ namespace ePracownik_out.Data
                     eventsInstancesList.Add(new HREventInstance
                     {
                         EmployeeId = R2PAPI.GetTableFieldAsInteger(queryId, "idPracownika"),
-                        EventDefinitionId = R2HRComponentsHelper.GetAbsenceDefinitionId(R2PAPI.GetTableFieldAsInteger(queryId, "rodzaj") + R2HRComponentsHelper.NieobecnosciIncrementation),  //dodany przyrost bo w nieobecnościach jest 0
+                        EventDefinitionId = R2HRComponentsHelper.GetAbsenceDefinitionId(R2PAPI.GetTableFieldAsInteger(queryId, "rodzaj")),  //rodzaj zapisany już z przyrostem
                         EventGuid = R2HRComponentsHelper.Int2Guid(R2PAPI.GetTableFieldAsInteger(queryId, "kartaId")),
                         StartDate = dataPoczatkuKarty,
                         FinishDate = dataKoniecKarty

@@ -521,9 +521,6 @@ namespace ePracownik_out.Data
 
                         
 
-                        // The deputy is set before the row is inserted below. A missing DeputyId
-                        // falls back to the employee himself.
-                        R2PAPI.SetTableFieldAsInteger(leaveTable, "X_IZastepca", item.DeputyId ?? item.EmployeeId);
 
 
                         if (R2HRComponentsHelper.HREventDefinitions.Values.Where(ev => ev.Item1 == item.EventName).Count() > 0)
@@ -534,6 +531,8 @@ namespace ePracownik_out.Data
                                 item.Error = lastError.ToString();
                                 continue;
                             }
+                            // A missing DeputyId falls back to the employee himself.
+                            R2PAPI.SetTableFieldAsInteger(leaveTable, "X_IZastepca", item.DeputyId ?? item.EmployeeId);
 
                             // EventType 1 marks an hourly entry, and the nonzero value is also
                             // stored in EKWIWALENT. Only then are clock hours written.
@@ -997,7 +996,7 @@ namespace ePracownik_out.Data
 
                     // A work card for the month is created on first use, using the calendar read
                     // from the current-employment record.
-                    if (!R2PAPI.TableLocate(workTimeTable, "ROK;MIESIAC", new object[] { year, month }, false))
+                    if (!R2PAPI.TableLocate(workTimeTable, "ROK;MIESIAC", $"{year};{month}", false))
                     {
                         R2PAPI.TableInsert(workTimeTable);
                         R2PAPI.SetTableFieldAsInteger(workTimeTable, "ROK", year);

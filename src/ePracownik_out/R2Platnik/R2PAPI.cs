@@ -98,11 +98,11 @@ namespace ePracownik_out.R2Platnik
         public static extern bool TableEOF(Int32 Handle);
 
         /// <summary>
-        /// KeyValues is passed as an object and marshalled by the default rules for object, so the
-        /// native side sees whatever those rules produce for the boxed value.
+        /// KeyValues crosses as a VARIANT (Mono marshals an object only with UnmanagedType.Struct).
+        /// Several keys are passed as one ';'-joined string, since an object[] does not marshal.
         /// </summary>
         [DllImport(path, EntryPoint = "TableLocate", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
-        public static extern bool TableLocate(Int32 Handle, string KeyFields, object KeyValues, bool Ref = false);
+        public static extern bool TableLocate(Int32 Handle, string KeyFields, [MarshalAs(UnmanagedType.Struct)] object KeyValues, bool Ref = false);
 
         [DllImport(path, EntryPoint = "TableRecNo")]
         public static extern Int32 TableRecNo(Int32 Handle);
