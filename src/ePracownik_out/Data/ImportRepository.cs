@@ -337,10 +337,10 @@ namespace ePracownik_out.Data
                     while (reader.Read())
                     {
                         // Reader ordinals follow this query's SELECT, which differs from the
-                        // structure query. Empty strings fill the ImportModel slots this source
-                        // has no column for.
-                        toImport.Add(new ImportModel(reader.GetInt32(0), reader.GetString(1), reader.GetString(2), reader.GetString(3), reader.GetString(4), "", reader.GetString(5),
-                        reader.GetDateTime(6), reader.GetDateTime(7), reader.GetInt32(8), "", reader.GetInt32(9), reader.GetInt32(10)));
+                        // structure query; the arguments keep the ImportModel order of the
+                        // structure call. Empty strings fill the slots this source has no column for.
+                        toImport.Add(new ImportModel(reader.GetInt32(0), reader.GetString(2), reader.GetString(3), "", "", "", reader.GetString(8),
+                        reader.GetDateTime(6), reader.GetDateTime(7), reader.GetInt32(4), reader.GetString(5), reader.GetInt32(9), reader.GetInt32(10)));
                     }
                 }
             }
@@ -755,8 +755,8 @@ namespace ePracownik_out.Data
                 WorkTimeForEmployee worktimeForEmployee = new WorkTimeForEmployee();
                 DateTime? startTime = null,
                     finishTime = null;
-                // GetWorkTimeInHours must set both out values. Reading .Value below throws
-                // InvalidOperationException if either is null.
+                // GetWorkTimeInHours leaves both out values null on a day with no schedule,
+                // which is then not a working day.
                 GetWorkTimeInHours(employeeId, date, kipConnectionString, out startTime, out finishTime);
                 // A day counts as working only when neither the start nor the finish hour is 0. A
                 // shift that starts or ends during the midnight hour is reported as non-working.
@@ -766,7 +766,7 @@ namespace ePracownik_out.Data
                     FinishDate = finishTime,
                     Day = date,
                     EmployeeId = employeeId,
-                    IsWorkingDay = startTime.Value.Hour != 0 && finishTime.Value.Hour != 0
+                    IsWorkingDay = startTime?.Hour > 0 && finishTime?.Hour > 0
                 });
                 // Steps exactly one day, keeping the time of day from startDate.
                 date += timeSpan;
