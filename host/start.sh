@@ -5,7 +5,7 @@ set -e
 cd "$(dirname "$0")/.."
 bash host/build.sh
 mkdir -p .run
-bash stubs/SqlServer/start.sh .run
+bash stubs/SqlServer/start.sh 14330 "$PWD/.run/kip.db" ePracownik:Haslo123! Administrator:Admin123! > .run/sqlserver.pid
 LD_LIBRARY_PATH="$PWD/stubs/R2PApi" MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$PWD/src/" /socket=tcp:127.0.0.1:9000 > .run/fastcgi.log 2>&1 &
 echo $! > .run/fastcgi.pid
 nginx -p "$PWD/" -c host/nginx.conf
