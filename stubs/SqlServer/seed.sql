@@ -103,19 +103,19 @@ INSERT INTO "KD.VV_PRZYPISANIA_KADROWE" VALUES (1, 1, '2020-01-01 00:00:00.000',
 
 -- access groups with supervisors and substitutes
 CREATE TABLE "KD.EMPLOYEES_GROUP_AM" (id int, imie nvarchar(50) COLLATE NOCASE NOT NULL, nazwisko nvarchar(100) COLLATE NOCASE NOT NULL,
-  id_erp_grupy nvarchar(20) COLLATE NOCASE, nazwa nvarchar(100) COLLATE NOCASE, data_od datetime, data_do datetime, guid int,
+  id_erp_grupy int, nazwa nvarchar(100) COLLATE NOCASE, data_od datetime, data_do datetime, guid nvarchar(40) COLLATE NOCASE,
   status nvarchar(1) COLLATE NOCASE, weryfikacja int);
 INSERT INTO "KD.EMPLOYEES_GROUP_AM" VALUES
-  (1, 'Jan', 'Kowalski', 'G201', 'Kadry', '2020-01-01 00:00:00.000', '2030-12-31 00:00:00.000', 1001, 'T', 1),
-  (2, 'Anna', 'Wiśniewska', 'G202', 'Księgowość', '2021-03-01 00:00:00.000', '2030-12-31 00:00:00.000', 1002, 'T', 1),
-  (3, 'Łukasz', 'Zieliński', 'G203', 'Produkcja', '2023-06-01 00:00:00.000', '2030-12-31 00:00:00.000', 1003, 'N', 0),
-  (4, 'Piotr', 'Lewandowski', 'G203', 'Produkcja', '2019-01-01 00:00:00.000', '2024-06-30 00:00:00.000', 1004, 'N', 1);
-CREATE TABLE "KD.SUPERVISORS_AM" (id int, grupa nvarchar(20) COLLATE NOCASE, data_od datetime, data_do datetime);
-INSERT INTO "KD.SUPERVISORS_AM" VALUES (1, 'G201', '2020-01-01 00:00:00.000', NULL), (1, 'G202', '2021-03-01 00:00:00.000', NULL),
-  (2, 'G203', '2023-06-01 00:00:00.000', '2030-12-31 00:00:00.000'), (4, 'G203', '2019-01-01 00:00:00.000', '2023-05-31 00:00:00.000');
-CREATE TABLE "KD.SUBSTITUTES_AM" (id int, grupa nvarchar(20) COLLATE NOCASE, data_od datetime, data_do datetime);
-INSERT INTO "KD.SUBSTITUTES_AM" VALUES (2, 'G201', '2021-03-01 00:00:00.000', NULL), (3, 'G202', '2023-06-01 00:00:00.000', NULL),
-  (1, 'G203', '2023-06-01 00:00:00.000', NULL);
+  (1, 'Jan', 'Kowalski', 201, 'Kadry', '2020-01-01 00:00:00.000', '2030-12-31 00:00:00.000', 'e3f1a2b4-0001-4c5d-8e6f-000000001001', 'T', 1),
+  (2, 'Anna', 'Wiśniewska', 202, 'Księgowość', '2021-03-01 00:00:00.000', '2030-12-31 00:00:00.000', 'e3f1a2b4-0001-4c5d-8e6f-000000001002', 'T', 1),
+  (3, 'Łukasz', 'Zieliński', 203, 'Produkcja', '2023-06-01 00:00:00.000', '2030-12-31 00:00:00.000', 'e3f1a2b4-0001-4c5d-8e6f-000000001003', 'N', 0),
+  (4, 'Piotr', 'Lewandowski', 203, 'Produkcja', '2019-01-01 00:00:00.000', '2024-06-30 00:00:00.000', 'e3f1a2b4-0001-4c5d-8e6f-000000001004', 'N', 1);
+CREATE TABLE "KD.SUPERVISORS_AM" (id int, grupa int, data_od datetime, data_do datetime);
+INSERT INTO "KD.SUPERVISORS_AM" VALUES (1, 201, '2020-01-01 00:00:00.000', NULL), (1, 202, '2021-03-01 00:00:00.000', NULL),
+  (2, 203, '2023-06-01 00:00:00.000', '2030-12-31 00:00:00.000'), (4, 203, '2019-01-01 00:00:00.000', '2023-05-31 00:00:00.000');
+CREATE TABLE "KD.SUBSTITUTES_AM" (id int, grupa int, data_od datetime, data_do datetime);
+INSERT INTO "KD.SUBSTITUTES_AM" VALUES (2, 201, '2021-03-01 00:00:00.000', NULL), (3, 202, '2023-06-01 00:00:00.000', NULL),
+  (1, 203, '2023-06-01 00:00:00.000', NULL);
 
 -- ============================================================ KD: events
 CREATE TABLE "KD.DEF_ZDARZEN" (id int, nazwa nvarchar(100) COLLATE NOCASE NOT NULL, opis nvarchar(255) COLLATE NOCASE, skrot nvarchar(20) COLLATE NOCASE);
@@ -136,19 +136,35 @@ CREATE TABLE "KD.VV_ZDARZENIA" (IdZdarzenia int, GuidZdarzenia uniqueidentifier 
 INSERT INTO "KD.VV_ZDARZENIA" SELECT id, Guid FROM "KD.INST_ZDARZEN";
 
 -- ============================================================ KD: work-time patterns
--- SCH_CZAS: typ > 0 a fixed shift (poc/kon: hours*256+minutes), else a cycle of LISTY positions
-CREATE TABLE "KD.SCH_CZAS" (id int, typ int, poc smallint, kon smallint, nazwa nvarchar(100) COLLATE NOCASE);
-INSERT INTO "KD.SCH_CZAS" VALUES (1, 1, 2048, 4096, 'Dzień roboczy 8 godz.'), (2, 1, 1536, 3584, 'Zmiana I'),
-  (3, 1, 5632, 1536, 'Zmiana nocna'), (4, 1, 0, 0, 'Dzień wolny'), (10, 0, 0, 0, 'Tydzień pięciodniowy'), (11, 0, 0, 0, 'Zmiany na przemian');
+-- SCH_CZAS: typ 1 a day (one shift poc-kon: hours*256+minutes, kon < poc ends next day, 0-0 a day off; rodzaj = work-time
+-- type), typ 0 a cycle of LISTY positions, typ -1 one day's own hours (LISTY positions); named rows are the patterns.
+-- czas_utw here and in INST_SCH_CZAS: local time as the number yyyyMMddHHmmss.
+CREATE TABLE "KD.RODZAJE_CZASU" (id int, nazwa nvarchar(100) COLLATE NOCASE);
+INSERT INTO "KD.RODZAJE_CZASU" VALUES (1, 'Czas pracy'), (2, 'Nadgodziny'), (3, 'Praca zdalna');
+CREATE TABLE "KD.SCH_CZAS" (id int, typ int, poc smallint, kon smallint, nazwa nvarchar(100) COLLATE NOCASE, rodzaj int,
+  czas_utw bigint);
+INSERT INTO "KD.SCH_CZAS" VALUES (1, 1, 2048, 4096, 'Dzień roboczy 8 godz.', 1, 20251201000000),
+  (2, 1, 1536, 3584, 'Zmiana I', 1, 20251201000000), (3, 1, 5632, 1536, 'Zmiana nocna', 1, 20261201000000),
+  (4, 1, 0, 0, 'Dzień wolny', 1, 20251201000000), (10, 0, 0, 0, 'Tydzień pięciodniowy', NULL, 20251201000000),
+  (11, 0, 0, 0, 'Zmiany na przemian', NULL, 20261201000000),
+  (20, -1, 0, 0, NULL, NULL, 20261211120000), (21, 1, 1792, 2816, NULL, 1, 20261211120000), (22, 1, 3072, 4126, NULL, 3, 20261211120000),
+  (23, -1, 0, 0, NULL, NULL, 20261212150000), (24, 1, 5632, 1536, NULL, 2, 20261212150000);
 CREATE TABLE "KD.LISTY" (id_owner int, id_elem int, position int);
 INSERT INTO "KD.LISTY" VALUES (10, 1, 1), (10, 1, 2), (10, 1, 3), (10, 1, 4), (10, 1, 5), (10, 4, 6), (10, 4, 7),
-  (11, 2, 1), (11, 3, 2);
+  (11, 2, 1), (11, 3, 2), (20, 21, 1), (20, 22, 2), (23, 24, 1);
+-- kalendarz: employee id, a KWP_ITEMS template (500) or 0 (everyone); offset (weekday << 8) | (7 - weekday), 262 Monday,
+-- 0 the first day of the period. A day's own hours (typ -1) stand above the day's other rows. Employee 2's pattern 11
+-- stands twice (the older one redundant).
 CREATE TABLE "KD.INST_SCH_CZAS" (wzorzec int, kalendarz int, priorytet int, data_utw datetime, offset smallint,
   data_poc datetime, data_kon datetime, czas_utw bigint);
 INSERT INTO "KD.INST_SCH_CZAS" VALUES
-  (10, 0, 0, '2025-12-20 00:00:00.000', 0, '2026-01-05 00:00:00.000', '2030-12-31 00:00:00.000', 639017856000000000),
-  (1, 1, 10, '2026-11-25 00:00:00.000', 0, '2026-01-01 00:00:00.000', '2030-12-31 00:00:00.000', 639311616000000000),
-  (11, 500, 5, '2026-12-01 00:00:00.000', 0, '2026-12-01 00:00:00.000', '2027-03-31 00:00:00.000', 639316800000000000);
+  (10, 0, 0, '2025-12-20 00:00:00.000', 0, '2026-01-05 00:00:00.000', '2030-12-31 00:00:00.000', 20251220000000),
+  (1, 1, 10, '2026-11-25 00:00:00.000', 0, '2026-01-01 00:00:00.000', '2030-12-31 00:00:00.000', 20261125000000),
+  (11, 500, 5, '2026-12-01 00:00:00.000', 0, '2026-12-01 00:00:00.000', '2027-03-31 00:00:00.000', 20261201000000),
+  (11, 2, 5, '2026-12-09 08:00:00.000', 262, '2026-12-06 00:00:00.000', '2027-01-31 00:00:00.000', 20261209080000),
+  (11, 2, 5, '2026-12-10 09:30:00.000', 262, '2026-12-06 00:00:00.000', '2027-01-31 00:00:00.000', 20261210093000),
+  (20, 1, 11, '2026-12-11 12:00:00.000', 0, '2026-12-16 00:00:00.000', '2026-12-16 00:00:00.000', 20261211120000),
+  (23, 2, 6, '2026-12-12 15:00:00.000', 0, '2026-12-18 00:00:00.000', '2026-12-18 00:00:00.000', 20261212150000);
 CREATE TABLE "KD.KWP_ITEMS" (wzorzec int, pracownik int, data_poc datetime, data_kon datetime);
 INSERT INTO "KD.KWP_ITEMS" VALUES (500, 3, '2026-01-01 00:00:00.000', '2030-12-31 00:00:00.000');
 
@@ -256,3 +272,41 @@ CREATE TABLE "Kadry.dss_tree_filtr_dane" (pracownik int, symbol_filtr nvarchar(5
 INSERT INTO "Kadry.dss_tree_filtr_dane" VALUES (1, 'BIURO', '2020-01-01 00:00:00.000', NULL), (2, 'BIURO', '2021-03-01 00:00:00.000', NULL);
 CREATE TABLE "Kadry.dss_tree_filtr" (uprawnienia nvarchar(50) COLLATE NOCASE, symbol_filtr nvarchar(50) COLLATE NOCASE);
 INSERT INTO "Kadry.dss_tree_filtr" VALUES ('ADMIN', 'BIURO'), ('KADRY', 'BIURO');
+
+-- ============================================================ HR SDK stand-in (stubs/HRSdk)
+-- The firm that OpenFirm opens; KDApp.SerialNumber is its numer_seryjny.
+CREATE TABLE "KD.FIRMA" (id int, nazwa nvarchar(100) COLLATE NOCASE, numer_seryjny nvarchar(50) COLLATE NOCASE);
+INSERT INTO "KD.FIRMA" VALUES (1, 'Firma Przykładowa Sp. z o.o.', 'KIP-2026-000123');
+-- Elements: typ = MxKdTypElementu (0/7 grouped, 6 attribute of a group), typ_parametru = MxKdTypParametruElementu
+-- (0 text, 1 date yyyy-MM-dd, 2 dictionary, 3 fraction), ukryty = hidden; a group's elements are its KD.PARAM_FORM rows
+-- with typ_formuly 1 in nr_parametru order.
+ALTER TABLE "KD.SKLADNIKI" ADD COLUMN typ int NOT NULL DEFAULT 5;
+ALTER TABLE "KD.SKLADNIKI" ADD COLUMN typ_parametru int NOT NULL DEFAULT 0;
+ALTER TABLE "KD.SKLADNIKI" ADD COLUMN ukryty int NOT NULL DEFAULT 0;
+UPDATE "KD.SKLADNIKI" SET typ_parametru = 2 WHERE id_slownik IS NOT NULL;
+UPDATE "KD.SKLADNIKI" SET typ = 1, typ_parametru = 3 WHERE id IN (20, 21);
+UPDATE "KD.SKLADNIKI" SET typ = 3, typ_parametru = 3, ukryty = 1 WHERE id = 22;
+UPDATE "KD.SKLADNIKI" SET typ = 4, typ_parametru = 3 WHERE id = 23;
+UPDATE "KD.SKLADNIKI" SET typ = 6, typ_parametru = 3 WHERE id IN (30, 31);
+UPDATE "KD.SKLADNIKI" SET typ = 7 WHERE id IN (13, 13575);
+INSERT INTO "KD.SKLADNIKI" (id, nazwa, opis, id_slownik, nazwa_do_druku, typ, typ_parametru) VALUES
+  (15, 'rozliczenie', 'Kwota rozliczenia umowy zlecenia', NULL, 'Kwota', 6, 3),
+  (16, 'Przydział służbowy', 'Jednostka i uwagi', NULL, 'Przydział', 7, 0),
+  (17, 'Jednostka', NULL, 1, 'Jednostka', 6, 2),
+  (18, 'Uwagi', NULL, NULL, 'Uwagi', 6, 0),
+  (19, 'Data badania okresowego', NULL, NULL, 'Badanie', 5, 1);
+INSERT INTO "KD.PARAM_FORM" VALUES (15, 13, 1, 1), (17, 16, 1, 1), (18, 16, 1, 2);
+-- HR values: a row (dana) of an element is its HRV_ROWS with one nr (NULL = 0), each row one period; HRV_ITEMS hold
+-- the value (definition_id = the element, or the group's element; element = the dictionary element).
+ALTER TABLE "KD.HRV_ROWS" ADD COLUMN nr int;
+UPDATE "KD.HRV_ITEMS" SET definition_id = 15 WHERE row_id = 313;
+INSERT INTO "KD.HRV_ROWS" (id, definition_id, employee_id, begin_date, end_date, last_change, event_id, nr) VALUES
+  (119, 19, 1, '2025-01-01 00:00:00.000', '9998-12-31 00:00:00.000', '2026-11-02 09:15:00.000', NULL, 0),
+  (130, 16, 1, '2024-01-01 00:00:00.000', '9998-12-31 00:00:00.000', '2026-11-02 09:15:00.000', NULL, 0),
+  (320, 13575, 3, '2026-10-01 00:00:00.000', '2026-10-31 00:00:00.000', '2026-11-02 09:15:00.000', NULL, 0),
+  (321, 13575, 3, '2026-11-01 00:00:00.000', '2026-11-30 00:00:00.000', '2026-12-01 10:00:00.000', NULL, 0);
+INSERT INTO "KD.HRV_ITEMS" VALUES (119, 1, 19, '2027-01-15', NULL), (130, 1, 17, 'Kadry', 201), (130, 1, 18, 'Pokój 12', NULL),
+  (320, 3, 30, '160', NULL), (320, 3, 31, '35.5', NULL), (321, 3, 30, '120', NULL), (321, 3, 31, '37', NULL);
+-- Events created through the SDK must be found by GUID: the view over INST_ZDARZEN replaces the copied table.
+DROP TABLE "KD.VV_ZDARZENIA";
+CREATE VIEW "KD.VV_ZDARZENIA" AS SELECT id AS IdZdarzenia, Guid AS GuidZdarzenia FROM "KD.INST_ZDARZEN";

@@ -56,6 +56,9 @@ namespace ePracownik_out.Models
         public TimeSpan? EndTime { get; set; }
     }
 
+    /// <summary>
+    /// Dni kart pracy pracowników firmy wskazanej przez Nip od StartDate do FinishDate.
+    /// </summary>
     public class R2PWorkTimePatternInstanceModel
     {
         public string R2PlatnikConfigPath { get; set; }
@@ -66,6 +69,9 @@ namespace ePracownik_out.Models
         public DateTime FinishDate { get; set; }
     }
 
+    /// <summary>
+    /// Definicje czasu pracy programu płacowego; połączenie sprawdza logowanie i firmę.
+    /// </summary>
     public class R2PWorkTimePatternDefinitionModel
     {
         public string R2PlatnikConfigPath { get; set; }

@@ -21,7 +21,8 @@ namespace ePracownik_out.Models
         public DateTime PatternStartDate { get; set; }
         public DateTime PatternFinishDate { get; set; }
         /// <summary>
-        /// (dzień tygodnia &lt;&lt; 8) | liczba dni wstecz, np. 262 - poniedziałek.
+        /// Dzień tygodnia początku cyklu: (dzień &lt;&lt; 8) | (7 - dzień), dzień 1 - poniedziałek
+        /// .. 7 - niedziela, np. 262 - poniedziałek; 0 - pierwszy dzień okresu.
         /// </summary>
         public int Offset { get; set; }
         public int Priority { get; set; }
@@ -99,10 +100,17 @@ namespace ePracownik_out.Models
         public string Name { get; set; }
         public bool IsWorkingDay { get; set; }
         public string Color { get; set; }
-        public DateTime? StartTime { get; set; }
-        public DateTime? FinishTime { get; set; }
+        /// <summary>
+        /// Godziny zmiany (koniec wcześniejszy niż początek - następnego dnia); rodzaj czasu pracy.
+        /// </summary>
+        public TimeSpan? StartTime { get; set; }
+        public TimeSpan? FinishTime { get; set; }
+        public string WorkTimeType { get; set; }
     }
 
+    /// <summary>
+    /// Wzorzec okresowy: kolejne dni cyklu jako identyfikatory wzorców dnia.
+    /// </summary>
     public class WorkTimePeriodicPatternDefinition
     {
         public int Id { get; set; }
@@ -114,5 +122,15 @@ namespace ePracownik_out.Models
     {
         public int Id { get; set; }
         public string Name { get; set; }
+    }
+
+    /// <summary>
+    /// Dni karty pracy programu płacowego o tych samych godzinach: także rodzaj dnia (klucz
+    /// R2HRComponentsHelper.WorkTimeDayPatternsForNominalnWorkTime) i czas pracy w minutach.
+    /// </summary>
+    public class R2PWorkTimeDays : R2PWorkTimeHours
+    {
+        public int DayPattern { get; set; }
+        public int Minutes { get; set; }
     }
 }
