@@ -1049,9 +1049,9 @@ namespace ePracownik_out.Data
                         if (day.StartTime != null && day.EndTime != null)
                         {
                             // Hours are rounded up to whole hours. For example, 08:00 to 16:20
-                            // gives 8.33, then 9, which is stored as 540 minutes. A missing time
-                            // gives 0.
-                            dayLength = (int)Math.Ceiling((((TimeSpan)day.EndTime) - ((TimeSpan)day.StartTime)).TotalHours);
+                            // gives 8.33, then 9, which is stored as 540 minutes; a shift past
+                            // midnight counts to the next day. A missing time gives 0.
+                            dayLength = (int)Math.Ceiling(((((TimeSpan)day.EndTime) - ((TimeSpan)day.StartTime)).TotalHours + 24) % 24);
                         }
 
                         R2PAPI.SetKPDay(0, day.Date.Day, 1, dayPattern);
