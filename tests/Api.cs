@@ -35,7 +35,7 @@ namespace ePracownik.Tests
             var (status, text) = Send(method, path, body);
             if (status != 200)
                 throw new Exception($"{method} {path}: {status} {text}");
-            return JToken.Parse(text);
+            return JsonConvert.DeserializeObject<JToken>(text, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
         }
     }
 }
