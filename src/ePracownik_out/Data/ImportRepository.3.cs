@@ -560,19 +560,195 @@ namespace ePracownik_out.Data
         //koniec sprawdzenia 
 
         /// <summary>
-        /// Składniki kadrowe programu płacowego ze słownikami.
+        /// Składniki kadrowe programu płacowego (R2HRComponentsHelper.HRComponents) ze słownikami.
+        /// Nieudane logowanie: Unauthorized, brak firmy o podanym NIP: NotFound.
         /// </summary>
         public (HRComponent, HttpStatusCode) GetR2HRComponents(R2PlatnikConnectionModel connectionParams)
         {
-            throw new NotImplementedException();
+            try
+            {
+                bool? status = R2PAPICommon.OpenConnections(connectionParams.R2PlatnikUser, connectionParams.R2PlatnikPassword, connectionParams.R2PlatnikConfigPath, connectionParams.Nip);
+                if (status != true)
+                {
+                    CustomLogging.LogMessage(CustomLogging.TracingLevel.ERROR, "Błąd: GetR2HRComponents [OpenConnections]");
+                    return (null, status == null ? HttpStatusCode.Unauthorized : HttpStatusCode.NotFound);
+                }
+                HRComponent result = new HRComponent { LastSynchronizationTime = DateTime.Now };
+                foreach (var element in R2HRComponentsHelper.HRComponents)
+                {
+                    var (nazwa, _, typ, typParametru, _) = element.Value;
+                    // Element zgrupowany wymienia swoje atrybuty, pozostałe mają pustą listę.
+                    var grupa = R2HRComponentsHelper.ElementyZgrupowane.FirstOrDefault(e => e.Item1 == nazwa);
+                    var slownik = R2HRComponentsHelper.GetDictionaryDefinition(nazwa);
+                    // Słownik bez pozycji podanych wprost czytany jest jego zapytaniem (Bin: baza programu).
+                    var pozycje = string.IsNullOrEmpty(slownik.Query) ? slownik.Elements : GetDictionary(slownik.Query, slownik.Bin);
+                    result.Values.Add(new HRComponentModel
+                    {
+                        Id = element.Key,
+                        Name = nazwa,
+                        Description = nazwa,
+                        PrintDescription = nazwa,
+                        ComponentType = (int)typParametru,
+                        Elements = grupa.Item2 ?? new List<int>(),
+                        DictionaryId = slownik.Id,
+                        DictionaryName = slownik.Name ?? "",
+                        DictionaryElements = pozycje.Select((p, i) => new HRDictionaryElementsModel { IdERP = p.Key, Lp = i + 1, ElementName = p.Value, ElementShortcut = p.Value }).ToList(),
+                        Type = (int)typ
+                    });
+                }
+                return (result, HttpStatusCode.OK);
+            }
+            finally
+            {
+                R2PAPICommon.CloseConnections(connectionParams.R2PlatnikUser);
+            }
         }
 
         /// <summary>
-        /// Wartości składników kadrowych pracowników w programie płacowym.
+        /// Wartości składników kadrowych pracowników (jedna pozycja na pracownika), czytane z tych
+        /// tabel i pól, do których zapisuje je R2PUpdateDataRepository.SaveHRDataCollection. Puste
+        /// pola są pomijane. Null, gdy nie udało się połączyć z firmą.
         /// </summary>
         public List<HRComponentValues> GetR2PHRComponentsValues(R2PlatnikConnectionModel connectionParams)
         {
-            throw new NotImplementedException();
+            try
+            {
+                if (R2PAPICommon.OpenConnections(connectionParams.R2PlatnikUser, connectionParams.R2PlatnikPassword, connectionParams.R2PlatnikConfigPath, connectionParams.Nip) != true)
+                {
+                    CustomLogging.LogMessage(CustomLogging.TracingLevel.ERROR, "Błąd: GetR2PHRComponentsValues [OpenConnections]");
+                    return null;
+                }
+                DateTime teraz = DateTime.Now;
+                DateTime pustaData = R2PAPICommon.GetMaxR2DateValue();
+                StringBuilder buf = new StringBuilder(16384);
+                int pracownicyH = R2PAPI.OpenTableEx("PRACOWNICY", false, "");
+                if (pracownicyH == 0)
+                {
+                    R2PAPI.GetLastError(buf);
+                    CustomLogging.LogMessage(CustomLogging.TracingLevel.ERROR, "Błąd: GetR2PHRComponentsValues [R2PAPI.OpenTable(PRACOWNICY)]");
+                    CustomLogging.LogMessage(CustomLogging.TracingLevel.ERROR, buf.ToString());
+                    return null;
+                }
+                // Płaca zasadnicza wskazuje slot X_ISklNN kwoty wynagrodzenia, jak przy zapisie.
+                int idPlacy = 0;
+                int queryId = R2PAPI.OpenQuery("SELECT [X_I] as id FROM SKLADNIK WHERE Nazwa = 'płaca zasadnicza'", true);
+                if (queryId > 0)
+                {
+                    R2PAPI.TableFirst(queryId);
+                    if (!R2PAPI.TableEOF(queryId))
+                        idPlacy = R2PAPI.GetTableFieldAsInteger(queryId, "id");
+                }
+                R2PAPI.QueryClose(queryId);
+
+                // Tabele szczegółowe otwierane raz; idą za bieżącym pracownikiem.
+                var tabele = new Dictionary<string, int> { { "PRACOWNICY", pracownicyH } };
+                Func<string, int> tabela = n => tabele.TryGetValue(n, out int h) ? h : (tabele[n] = R2PAPI.OpenTable(n, false));
+                List<HRComponentValues> result = new List<HRComponentValues>();
+                R2PAPI.TableFirst(pracownicyH);
+                while (!R2PAPI.TableEOF(pracownicyH))
+                {
+                    int idPracownika = R2PAPI.GetTableFieldAsInteger(pracownicyH, "X_I");
+                    var wartosci = new List<HRComponent2EmployeeModel>();
+                    foreach (var element in R2HRComponentsHelper.HRComponents.Where(e => R2PTabeleElementow.ContainsKey(e.Value.Item1)))
+                    {
+                        // Pierwszy rekord tabeli szczegółowej, jak przy zapisie (TableEdit po otwarciu).
+                        int h = tabela(R2PTabeleElementow[element.Value.Item1]);
+                        if (h != pracownicyH && h != 0)
+                            R2PAPI.TableFirst(h);
+                        if (h == 0 || R2PAPI.TableEOF(h))
+                            continue;
+                        string wartosc = R2PCzytajPole(h, element.Value.Item2, element.Value.Item4, buf);
+                        if (wartosc != "")
+                            wartosci.Add(new HRComponent2EmployeeModel { EmployeeId = idPracownika, HRComponentId = element.Key, Value = wartosc, DataIndex = "0", ValueIndex = "0", Startdate = pustaData, FinishDate = R2PAPICommon.GetMaxKIPDateValue() });
+                    }
+                    foreach (var grupa in R2HRComponentsHelper.ElementyZgrupowane.Where(g => R2PTabeleGrup.ContainsKey(g.Item1)))
+                    {
+                        var (nazwaTabeli, prefiks) = R2PTabeleGrup[grupa.Item1];
+                        int h = tabela(nazwaTabeli);
+                        if (h == 0)
+                            continue;
+                        int idGrupy = R2HRComponentsHelper.HRComponents.First(x => x.Value.Item1 == grupa.Item1).Key;
+                        // Tylko umowy mają okres (OkresOd, OkresDo); pusta data końca to KIP-owe "bez końca".
+                        bool umowa = grupa.Item3 == R2HRComponentsHelper.RodzajElementuZgrupowanego.UmowaOPrace || grupa.Item3 == R2HRComponentsHelper.RodzajElementuZgrupowanego.UmowaZlecenia || grupa.Item3 == R2HRComponentsHelper.RodzajElementuZgrupowanego.UmowaODzielo;
+                        int wiersz = 0;
+                        for (R2PAPI.TableFirst(h); !R2PAPI.TableEOF(h); R2PAPI.TableNext(h), wiersz++)
+                        {
+                            DateTime od = umowa ? R2PAPI.GetTableFieldAsDate(h, "OkresOd") : pustaData;
+                            DateTime koniec = umowa ? R2PAPI.GetTableFieldAsDate(h, "OkresDo") : pustaData;
+                            foreach (int idAtrybutu in grupa.Item2)
+                            {
+                                if (!R2HRComponentsHelper.HRComponents.TryGetValue(idAtrybutu, out var atrybut))
+                                    continue;
+                                string pole = prefiks + atrybut.Item2;
+                                if (pole.Contains("?"))
+                                {
+                                    int slot = Enumerable.Range(1, 20).FirstOrDefault(i => R2PAPI.GetTableFieldAsInteger(h, $"X_ISkl{i:00}") == idPlacy);
+                                    if (slot == 0)
+                                        continue;
+                                    pole = pole.Replace("?", slot.ToString("00"));
+                                }
+                                string wartosc = R2PCzytajPole(h, pole, atrybut.Item4, buf);
+                                if (wartosc != "")
+                                    wartosci.Add(new HRComponent2EmployeeModel { EmployeeId = idPracownika, HRMainComponentId = idGrupy, HRComponentId = idAtrybutu, Value = wartosc, DataIndex = wiersz.ToString(), ValueIndex = "0", Startdate = od, FinishDate = koniec == pustaData ? R2PAPICommon.GetMaxKIPDateValue() : koniec });
+                            }
+                        }
+                    }
+                    result.Add(new HRComponentValues { LastSynchronizationTime = teraz, Values = wartosci });
+                    R2PAPI.TableNext(pracownicyH);
+                }
+                return result;
+            }
+            finally
+            {
+                R2PAPICommon.CloseConnections(connectionParams.R2PlatnikUser);
+            }
+        }
+
+        /// <summary>
+        /// Tabele elementów pojedynczych, jak przy zapisie (OpenTableForElementKadrowy).
+        /// </summary>
+        private static readonly Dictionary<string, string> R2PTabeleElementow = new Dictionary<string, string>
+        {
+            { "telefon służbowy", "AKTUALNE ZATRUDNIENIE" }, { "e-mail pracownika", "AKTUALNE ZATRUDNIENIE" },
+            { "PESEL", "DANE PERSONALNE" }, { "NIP", "DANE PERSONALNE" }, { "drugie imię", "DANE PERSONALNE" },
+            { "nazwisko rodowe", "DANE PERSONALNE" }, { "płeć", "DANE PERSONALNE" },
+            { "imię", "PRACOWNICY" }, { "nazwisko", "PRACOWNICY" }, { "numer ewidencyjny pracownika", "PRACOWNICY" },
+            { "numer karty RCP", "PRACOWNICY" }, { "urząd skarbowy", "URZĘDY SKARBOWE PRACOWNIKÓW" }
+        };
+
+        /// <summary>
+        /// Tabele i przedrostki pól elementów zgrupowanych, jak przy zapisie (OpenTableForElementZgrupowany,
+        /// GetApiPrefix). Bilanse nie mają tabeli.
+        /// </summary>
+        private static readonly Dictionary<string, (string, string)> R2PTabeleGrup = new Dictionary<string, (string, string)>
+        {
+            { "Adres zameldowania", ("ADRESY", "M") }, { "Adres zamieszkania", ("ADRESY", "Z") },
+            { "Adres do korespondencji", ("ADRESY", "K") }, { "Adres PIT", ("ADRESY", "P") },
+            { "Konto bankowe", ("RACHUNKI BANKOWE PRACOWNIKÓW", "") }, { "Urodzony", ("DANE PERSONALNE", "") },
+            { "Umowa o pracę", ("UMOWY O PRACĘ", "") }, { "Umowa zlecenia", ("UMOWY ZLECENIA", "") },
+            { "Umowa o dzieło", ("UMOWY o DZIEŁO", "") }
+        };
+
+        /// <summary>
+        /// Pole bieżącego rekordu jako tekst, odwrotnie do konwersji przy zapisie (liczba, data
+        /// yyyy-MM-dd, pozycja słownika); puste pole daje "".
+        /// </summary>
+        private static string R2PCzytajPole(int h, string pole, mxKD.MxKdTypParametruElementu typ, StringBuilder buf)
+        {
+            R2PAPI.GetTableFieldAsString(h, pole, buf);
+            if (buf.Length == 0)
+                return "";
+            switch (typ)
+            {
+                case mxKD.MxKdTypParametruElementu.MxKdParametrElementuPusty:
+                    return Convert.ToString(R2PAPI.GetTableFieldAsFloat(h, pole));
+                case mxKD.MxKdTypParametruElementu.MxKdParametrElementuData:
+                    return R2PAPI.GetTableFieldAsDate(h, pole).ToString("yyyy-MM-dd");
+                case mxKD.MxKdTypParametruElementu.MxKdParametrElementuSlownik:
+                    return R2PAPI.GetTableFieldAsInteger(h, pole).ToString();
+                default:
+                    return buf.ToString();
+            }
         }
 
         private Dictionary<int, string> GetDictionary(string query, bool bin)
