@@ -114,5 +114,29 @@ namespace ePracownik.Tests
             var unknown = Api.Send("POST", "Export/WorkDays", Body(new { WorkTimeCollection = new[] { new { ForeignId = 99, Hours = hours } } }));
             Assert.Equal(404, unknown.Status);
         }
+
+        [Fact]
+        public void HR_components_with_dictionaries_groups_and_an_unknown_nip()
+        {
+            var components = Api.Ok("POST", "Import/R2PHRComponents", Body())["Values"];
+            Assert.Equal("dolnośląskie", (string)components.Single(c => (string)c["Name"] == "województwo")["DictionaryElements"][0]["ElementName"]);
+            Assert.Equal("Polska", (string)components.Single(c => (string)c["Name"] == "kraj")["DictionaryElements"][0]["ElementName"]);
+            Assert.Equal(new[] { 90049, 8490, 13465, 8397, 8469, 14809 }, components.Single(c => (string)c["Name"] == "Umowa o pracę")["Elements"].Select(e => (int)e));
+            Assert.Equal(404, Api.Send("POST", "Import/R2PHRComponents", Body(nip: "111-111-11-11")).Status);
+        }
+
+        [Fact]
+        public void HR_component_values_written_then_read_back()
+        {
+            var data = new[]
+            {
+                new { EmployeeId = 4, ComponentName = "telefon służbowy", ParentComponentName = "", Value = "600700800", Start = "2026-01-01", Finish = "2026-12-31" },
+                new { EmployeeId = 2, ComponentName = "województwo", ParentComponentName = "Adres zamieszkania", Value = "10", Start = "2026-01-01", Finish = "2026-12-31" },
+            };
+            Api.Ok("POST", "Export/R2PHRComponentsValuesAPI", Body(new { HRDataCollection = data }));
+            var values = Api.Ok("POST", "Import/R2PHRComponentsValuesAPI", Body()).SelectMany(v => v["Values"]).ToList();
+            Assert.Contains(values, v => (int)v["EmployeeId"] == 4 && (int)v["HRComponentId"] == 90028 && (string)v["Value"] == "600700800");
+            Assert.Contains(values, v => (int)v["EmployeeId"] == 2 && (int)v["HRComponentId"] == 8307 && (int?)v["HRMainComponentId"] == 8328 && (string)v["Value"] == "10");
+        }
     }
 }
