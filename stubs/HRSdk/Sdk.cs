@@ -1,7 +1,7 @@
-// Stand-in for the HR system's SDK: results, firm opening and dictionaries
-// (only compiles for now; behaviour comes in issue 4).
+// Stand-in for the HR system's SDK: results, opening the firm database (SqlClient) and dictionaries.
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using mxKD;
 
 namespace Symfonia.Common.Defs
@@ -33,6 +33,13 @@ namespace Symfonia.Common.Defs
             var r = new CResult(null);
             r.errors.Add(e);
             return r;
+        }
+
+        /// <summary>Runs <paramref name="f"/>; an exception becomes a failed result.</summary>
+        internal static CResult Run(Action f)
+        {
+            try { f(); return Ok(); }
+            catch (Exception e) { return Fail(e); }
         }
 
         /// <summary>Dołącza błędy <paramref name="r"/> i zwraca, czy się powiodła.</summary>
@@ -94,9 +101,16 @@ namespace Forte.Kadry.KDFAppServices
             return CResult.Ok();
         }
 
+        /// <summary>Łączy się z bazą firmy i sprawdza, że to baza kadrowa (KD.FIRMA).</summary>
         public static IResult OpenFirm(string server, string database, string user, string password, bool integrated)
         {
-            throw new NotImplementedException();
+            var cs = new SqlConnectionStringBuilder { DataSource = server, InitialCatalog = database, IntegratedSecurity = integrated };
+            if (!integrated) { cs.UserID = user; cs.Password = password; }
+            return CResult.Run(() =>
+            {
+                Baza.CzytajZ(cs.ConnectionString, "SELECT numer_seryjny FROM KD.FIRMA");
+                ConnectionString = cs.ConnectionString;
+            });
         }
 
         public static IResult CloseFirm()
@@ -104,6 +118,52 @@ namespace Forte.Kadry.KDFAppServices
             ConnectionString = null;
             return CResult.Ok();
         }
+    }
+
+    /// <summary>Krótkie połączenia SqlClient z bazą otwartej firmy; wartości zawsze jako parametry @p0, @p1...</summary>
+    internal static class Baza
+    {
+        static SqlCommand Polecenie(SqlConnection c, string sql, object[] p)
+        {
+            var cmd = new SqlCommand(sql, c) { CommandTimeout = 120 };
+            for (int i = 0; i < p.Length; i++) cmd.Parameters.AddWithValue("p" + i, p[i] ?? DBNull.Value);
+            return cmd;
+        }
+
+        internal static List<object[]> CzytajZ(string cs, string sql, params object[] p)
+        {
+            var r = new List<object[]>();
+            using (var c = new SqlConnection(cs))
+            {
+                c.Open();
+                using (var rd = Polecenie(c, sql, p).ExecuteReader())
+                    while (rd.Read())
+                    {
+                        var w = new object[rd.FieldCount];
+                        rd.GetValues(w);
+                        for (int i = 0; i < w.Length; i++) if (w[i] is DBNull) w[i] = null;
+                        r.Add(w);
+                    }
+            }
+            return r;
+        }
+
+        internal static List<object[]> Czytaj(string sql, params object[] p) => CzytajZ(Firma(), sql, p);
+
+        internal static int Wykonaj(string sql, params object[] p)
+        {
+            using (var c = new SqlConnection(Firma()))
+            {
+                c.Open();
+                return Polecenie(c, sql, p).ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>Następny wolny identyfikator w kolumnie <paramref name="kol"/>.</summary>
+        internal static int NoweId(string tabela, string kol = "id")
+            => Convert.ToInt32(Czytaj($"SELECT MAX({kol}) FROM {tabela}")[0][0] ?? 0) + 1;
+
+        static string Firma() => FKDFAppServices.ConnectionString ?? throw new InvalidOperationException("Firma nie została otwarta.");
     }
 }
 
@@ -127,7 +187,8 @@ namespace Forte.Kadry.KDFAppCOMServer
     {
         public KDFAppCOMObjectScope(TimeSpan timeout)
         {
-            throw new NotImplementedException();
+            if (FKDFAppServices.ConnectionString == null) throw new InvalidOperationException("Firma nie została otwarta.");
+            KDApp = new MxKdAplikacja { WybranaFirma = new MxKdFirma() };
         }
 
         public MxKdAplikacja KDApp { get; }
@@ -139,6 +200,7 @@ namespace Forte.Kadry.KDFAppCOMServer
 
 namespace Symfonia.Common.StructTree.Struct
 {
+    using Forte.Kadry.KDFAppServices;
     using Symfonia.Common.Defs;
 
     public interface IDict
@@ -154,11 +216,31 @@ namespace Symfonia.Common.StructTree.Struct
         bool Active { get; set; }
     }
 
+    class Dict : IDict { public IIdentifier Id { get; set; } }
+
+    class Element : IElement
+    {
+        internal int DictId;
+        public IIdentifier Id { get; set; }
+        public string Title { get; set; }
+        public string Shortcut { get; set; }
+        public bool Active { get; set; }
+    }
+
     public static class FDicts
     {
+        /// <summary>Słownik z KD.VV_SLOWNIKI o identyfikatorze <c>id.Id</c>.</summary>
         public static IResult GetDict(IIdentifier id, out IDict dict)
         {
-            throw new NotImplementedException();
+            IDict d = null;
+            var r = CResult.Run(() =>
+            {
+                if (Baza.Czytaj("SELECT id FROM KD.VV_SLOWNIKI WHERE id = @p0", id.Id).Count == 0)
+                    throw new ArgumentException($"Nie ma słownika o id {id.Id}.");
+                d = new Dict { Id = new CIdentifier(id.Id, id.Guid) };
+            });
+            dict = d;
+            return r;
         }
     }
 
@@ -166,20 +248,41 @@ namespace Symfonia.Common.StructTree.Struct
     {
         public static IResult NewElement(IIdentifier dictId, out IElement element)
         {
-            throw new NotImplementedException();
+            element = new Element { DictId = dictId.Id, Id = new CIdentifier(Guid.NewGuid()), Active = true };
+            return CResult.Ok();
         }
 
+        /// <summary>Dopisuje element na końcu słownika (KD.VV_ELEMENTY_SLOWNIKA i SSCommon.STElements).</summary>
         public static IResult SaveElement(IElement element)
         {
-            throw new NotImplementedException();
+            return CResult.Run(() =>
+            {
+                var e = (Element)element;
+                if (string.IsNullOrEmpty(e.Title)) throw new ArgumentException("Element słownika musi mieć nazwę.");
+                var guid = e.Id == null || e.Id.Guid == Guid.Empty ? Guid.NewGuid() : e.Id.Guid;
+                int id = Math.Max(Baza.NoweId("KD.VV_ELEMENTY_SLOWNIKA", "id_elementu"), Baza.NoweId("SSCommon.STElements", "ElementId"));
+                int kol = Convert.ToInt32(Baza.Czytaj("SELECT MAX(kolejnosc) FROM KD.VV_ELEMENTY_SLOWNIKA WHERE id_slownika = @p0", e.DictId)[0][0] ?? 0) + 1;
+                Baza.Wykonaj("INSERT INTO SSCommon.STElements (ElementId, Guid, Title, Shortcut) VALUES (@p0, @p1, @p2, @p3)",
+                    id, guid.ToString(), e.Title, e.Shortcut ?? e.Title);
+                Baza.Wykonaj("INSERT INTO KD.VV_ELEMENTY_SLOWNIKA (id_elementu, id_slownika, wartosc, kolejnosc) VALUES (@p0, @p1, @p2, @p3)",
+                    id, e.DictId, e.Title, kol);
+                e.Id = new CIdentifier(id, guid);
+            });
         }
     }
 }
 
 namespace Symfonia.Common.Dictionaries
 {
+    using System.Linq;
+    using Forte.Kadry.KDFAppServices;
+
     /// <summary>Odczyt słowników firmy.</summary>
     internal static class Slowniki
     {
+        /// <summary>Pozycje słownika w kolejności (id elementu, wartość).</summary>
+        internal static List<(int Id, string Wartosc)> Pozycje(int idSlownika)
+            => Baza.Czytaj("SELECT id_elementu, wartosc FROM KD.VV_ELEMENTY_SLOWNIKA WHERE id_slownika = @p0 ORDER BY kolejnosc, id_elementu", idSlownika)
+                .Select(r => (Convert.ToInt32(r[0]), (string)r[1])).ToList();
     }
 }
