@@ -1196,9 +1196,9 @@ namespace ePracownik_out.Data
                                             kadrowe.EdycjaDanychWZamknietymOkresie = true;
                                             kadrowe.WyczyscKolekcje();
                                             kadrowe.DataObowiazywania(DateTime.MinValue, DateTime.MaxValue);
-                                            kadrowe.DodajElement(hr.ParentComponentName);
+                                            kadrowe.DodajElement(hr.ComponentName);
                                             wart = kadrowe.get_WartoscKadrowa(0, kadrowe[0] - 1, kadrowe.get_LiczbaWartosci(0, kadrowe[0] - 1) - 1);
-                                            wartDict = wart.Wartosc[hr.DataIndex] as IMxKdWartoscKadrowaSlownik;
+                                            wartDict = wart as IMxKdWartoscKadrowaSlownik;
 
                                             for (int dict = 0; dict < slownik.LiczbaPozycji; dict++)
                                             {
@@ -1239,7 +1239,7 @@ namespace ePracownik_out.Data
                                 CustomLogging.LogMessage(CustomLogging.TracingLevel.ERROR, message + Environment.NewLine + stackTrace);
                                 foreach (var d in data.Where(c => c.EmployeeId == epracownikId && c.ParentComponentName == "" && c.ComponentName == elemName))
                                 {
-                                    d.Status = true;
+                                    d.Status = false;
                                     d.Error = message;
                                     d.ErrorStackMessage = stackTrace;
                                 }
@@ -1811,10 +1811,8 @@ namespace ePracownik_out.Data
                         {
                             object par = 0;
                             pracEvents.UsunZdarzenie(ref par);
+                            if7.Status = true;
                         }
-
-                        // Status is set to true even when no matching event was found to delete.
-                        if7.Status = true;
                     }
                 }
                 return HREventCollection;
@@ -2116,6 +2114,7 @@ namespace ePracownik_out.Data
                                         FinishDate = r.DataObowiazywaniaDo
                                     });
                                 }
+                                result.Add(new HRComponentValues { LastSynchronizationTime = lastSynchronizationTime, Values = model });
                             }
                             else
                             {
@@ -2323,9 +2322,10 @@ namespace ePracownik_out.Data
                     // Totals are summed per employee before the XML is built, so the single import
                     // carries the whole amount. For example, settlements of 100 and 250 both
                     // become 350.
+                    var totals = settlements.GroupBy(e => e.EmployeeId).ToDictionary(g => g.Key, g => g.Sum(e => e.TotalPayment));
                     foreach(var item in settlements)
                     {
-                        item.TotalPayment = settlements.Where(e => e.EmployeeId == item.EmployeeId).Sum(e => e.TotalPayment);
+                        item.TotalPayment = totals[item.EmployeeId];
                     }
 
                     foreach(var s in settlements)
@@ -2606,8 +2606,8 @@ namespace ePracownik_out.Data
 
             backupFolder = uCPPath + @"\Backup";
 
-            // The file name has one-second resolution.
-            string filePath = uCPPath + @"\" + "UCP_rozliczenia_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".xml";
+            // The file name has one-millisecond resolution, so files of one request do not collide in Backup.
+            string filePath = uCPPath + @"\" + "UCP_rozliczenia_" + DateTime.Now.ToString("yyyyMMdd_HHmmssfff") + ".xml";
 
             xmlDoc.Save(filePath);
 
