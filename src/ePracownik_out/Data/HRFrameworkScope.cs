@@ -2114,7 +2114,6 @@ namespace ePracownik_out.Data
                                         FinishDate = r.DataObowiazywaniaDo
                                     });
                                 }
-                                result.Add(new HRComponentValues { LastSynchronizationTime = lastSynchronizationTime, Values = model });
                             }
                             else
                             {
@@ -2151,6 +2150,9 @@ namespace ePracownik_out.Data
                     }
                 }
             }
+
+            // Values of the first shape only: the last one is kept, as above.
+            if (result.Count == 0 && model.Count > 0) result.Add(new HRComponentValues { LastSynchronizationTime = lastSynchronizationTime, Values = model });
 
             return result;
         }
