@@ -132,11 +132,15 @@ namespace ePracownik.Tests
             {
                 new { EmployeeId = 4, ComponentName = "telefon służbowy", ParentComponentName = "", Value = "600700800", Start = "2026-01-01", Finish = "2026-12-31" },
                 new { EmployeeId = 2, ComponentName = "województwo", ParentComponentName = "Adres zamieszkania", Value = "10", Start = "2026-01-01", Finish = "2026-12-31" },
+                new { EmployeeId = 3, ComponentName = "id umowy", ParentComponentName = "Umowa zlecenia", Value = "0", Start = "2025-02-01", Finish = "2025-06-30" },
+                new { EmployeeId = 3, ComponentName = "treść", ParentComponentName = "Umowa zlecenia", Value = "Przegląd maszyn", Start = "2025-02-01", Finish = "2025-06-30" },
+                new { EmployeeId = 3, ComponentName = "nr umowy", ParentComponentName = "Umowa zlecenia", Value = "UZ/7/2025", Start = "2025-02-01", Finish = "2025-06-30" },
             };
             Api.Ok("POST", "Export/R2PHRComponentsValuesAPI", Body(new { HRDataCollection = data }));
             var values = Api.Ok("POST", "Import/R2PHRComponentsValuesAPI", Body()).SelectMany(v => v["Values"]).ToList();
             Assert.Contains(values, v => (int)v["EmployeeId"] == 4 && (int)v["HRComponentId"] == 90028 && (string)v["Value"] == "600700800");
             Assert.Contains(values, v => (int)v["EmployeeId"] == 2 && (int)v["HRComponentId"] == 8307 && (int?)v["HRMainComponentId"] == 8328 && (string)v["Value"] == "10");
+            Assert.Contains(values, v => (int)v["EmployeeId"] == 3 && (int?)v["HRMainComponentId"] == 90030 && (string)v["Value"] == "Przegląd maszyn" && (string)v["FinishDate"] == "2025-06-30T00:00:00");
         }
     }
 }
