@@ -131,8 +131,9 @@ namespace ePracownik.Tests
             var biuro = repo.GetHREventsInstances(Conn(), new DateTime(2026, 1, 1), null, "Biuro").Result;
             Assert.Equal(5, all.Count);
             Assert.Equal(new[] { 1, 2, 2 }, biuro.Select(e => e.EmployeeId));
-            var period = repo.GetHREventsInstancesInPeriod(Conn(), new DateTime(2026, 1, 1), new DateTime(2026, 12, 31), 1).Result;
-            Assert.Equal(new Guid("5f1c2d3e-0001-4b7a-9c11-00000000a001"), period.Single().EventGuid);
+            var period = repo.GetHREventsInstancesInPeriod(Conn(), new DateTime(2027, 1, 1), new DateTime(2027, 1, 31), 3).Result.Single();
+            Assert.Equal(new Guid("5f1c2d3e-0003-4b7a-9c11-00000000a003"), period.EventGuid);
+            Assert.Equal((new DateTime(2027, 1, 12, 8, 0, 0), new DateTime(2027, 1, 12, 16, 0, 0)), (period.StartDate, period.FinishDate));
         }
 
         [Fact]

@@ -123,17 +123,18 @@ INSERT INTO "KD.DEF_ZDARZEN" VALUES (1, 'Urlop wypoczynkowy', 'Urlop wypoczynkow
   (3, 'Delegacja', NULL, NULL), (4, 'Urlop na żądanie', '', 'UŻ'), (5, 'Praca zdalna', 'Praca poza biurem', 'PZ');
 CREATE TABLE "KD.KONFLIKTY" (event1 int, event2 int);
 INSERT INTO "KD.KONFLIKTY" VALUES (1, 2), (1, 4), (2, 3), (5, 2);
+-- INST_ZDARZEN: czas_poc, czas_kon are hours*256+minutes (as in SCH_CZAS).
 CREATE TABLE "KD.INST_ZDARZEN" (id int, zdarzenie int, kalendarz int, data_poc datetime, data_kon datetime,
   Guid uniqueidentifier COLLATE NOCASE, czas_poc smallint, czas_kon smallint, ukryte int, czas_utw datetime);
 INSERT INTO "KD.INST_ZDARZEN" VALUES
   (1, 1, 1, '2026-12-21 00:00:00.000', '2026-12-23 00:00:00.000', '5f1c2d3e-0001-4b7a-9c11-00000000a001', 0, 0, NULL, '2026-12-01 10:00:00.000'),
   (2, 2, 2, '2026-12-07 00:00:00.000', '2026-12-11 00:00:00.000', '5f1c2d3e-0002-4b7a-9c11-00000000a002', 0, 0, NULL, '2026-12-07 08:00:00.000'),
-  (3, 3, 3, '2027-01-12 00:00:00.000', '2027-01-12 00:00:00.000', '5f1c2d3e-0003-4b7a-9c11-00000000a003', 480, 960, NULL, '2026-12-10 12:30:00.000'),
+  (3, 3, 3, '2027-01-12 00:00:00.000', '2027-01-12 00:00:00.000', '5f1c2d3e-0003-4b7a-9c11-00000000a003', 2048, 4096, NULL, '2026-12-10 12:30:00.000'),
   (4, 1, 3, '2026-11-02 00:00:00.000', '2026-11-06 00:00:00.000', '5f1c2d3e-0004-4b7a-9c11-00000000a004', 0, 0, NULL, '2026-10-15 09:00:00.000'),
   (5, 4, 1, '2026-12-15 00:00:00.000', '2026-12-15 00:00:00.000', '5f1c2d3e-0005-4b7a-9c11-00000000a005', 0, 0, 1, '2026-12-02 07:45:00.000'),
-  (6, 5, 2, '2026-12-28 00:00:00.000', '2027-01-08 00:00:00.000', '5f1c2d3e-0006-4b7a-9c11-00000000a006', 540, 1020, NULL, '2026-12-12 16:20:00.000');
-CREATE TABLE "KD.VV_ZDARZENIA" (IdZdarzenia int, GuidZdarzenia uniqueidentifier COLLATE NOCASE);
-INSERT INTO "KD.VV_ZDARZENIA" SELECT id, Guid FROM "KD.INST_ZDARZEN";
+  (6, 5, 2, '2026-12-28 00:00:00.000', '2027-01-08 00:00:00.000', '5f1c2d3e-0006-4b7a-9c11-00000000a006', 2304, 4352, NULL, '2026-12-12 16:20:00.000');
+-- Events created through the SDK must be found by GUID: a view over INST_ZDARZEN.
+CREATE VIEW "KD.VV_ZDARZENIA" AS SELECT id AS IdZdarzenia, Guid AS GuidZdarzenia FROM "KD.INST_ZDARZEN";
 
 -- ============================================================ KD: work-time patterns
 -- SCH_CZAS: typ 1 a day (one shift poc-kon: hours*256+minutes, kon < poc ends next day, 0-0 a day off; rodzaj = work-time
@@ -307,6 +308,3 @@ INSERT INTO "KD.HRV_ROWS" (id, definition_id, employee_id, begin_date, end_date,
   (321, 13575, 3, '2026-11-01 00:00:00.000', '2026-11-30 00:00:00.000', '2026-12-01 10:00:00.000', NULL, 0);
 INSERT INTO "KD.HRV_ITEMS" VALUES (119, 1, 19, '2027-01-15', NULL), (130, 1, 17, 'Kadry', 201), (130, 1, 18, 'Pokój 12', NULL),
   (320, 3, 30, '160', NULL), (320, 3, 31, '35.5', NULL), (321, 3, 30, '120', NULL), (321, 3, 31, '37', NULL);
--- Events created through the SDK must be found by GUID: the view over INST_ZDARZEN replaces the copied table.
-DROP TABLE "KD.VV_ZDARZENIA";
-CREATE VIEW "KD.VV_ZDARZENIA" AS SELECT id AS IdZdarzenia, Guid AS GuidZdarzenia FROM "KD.INST_ZDARZEN";
