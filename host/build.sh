@@ -4,4 +4,4 @@ set -e
 cd "$(dirname "$0")/.."
 [ -d stubs/Swashbuckle/node_modules/swagger-ui-dist ] || SCARF_ANALYTICS=false npm install --prefix stubs/Swashbuckle --ignore-scripts --no-package-lock --no-audit --no-fund
 make -s -C stubs/R2PApi
-dotnet build -v q -nologo tests/ePracownik.Tests.csproj
+dotnet build --disable-build-servers -v q -nologo tests/ePracownik.Tests.csproj

@@ -1,9 +1,13 @@
 #!/usr/bin/env bash
-# Buduje wszystko i uruchamia testy pod Mono (usługa uruchomiona przez host/start.sh).
+# Buduje wszystko, uruchamia zastępcze serwery i usługę ze świeżą bazą (jak host/start.sh, zastępując
+# już uruchomione), uruchamia testy pod Mono i zatrzymuje to, co uruchomił; kończy się kodem testów.
 set -e
 cd "$(dirname "$0")/.."
-bash host/build.sh
+bash host/stop.sh
+trap 'bash host/stop.sh' EXIT
+bash host/start.sh || { cat .run/*.log; exit 1; }
 console=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
+rm -f .run/tests.xml
 set +e
 MONO_IOMAP=all mono "$console" tests/bin/ePracownik.Tests.dll -xml .run/tests.xml -noshadow | tee .run/tests.log
 rc=${PIPESTATUS[0]}

@@ -4,7 +4,7 @@
 set -e
 here="$(cd "$(dirname "$0")" && pwd)"
 port="${1:-14330}"; db="${2:-$here/bin/kip.db}"; shift $(( $# > 2 ? 2 : $# )) || true
-dotnet build "$here/SqlServer.csproj" -c Release -o "$here/bin/out" -nologo -v q >/dev/null
+dotnet build --disable-build-servers "$here/SqlServer.csproj" -c Release -o "$here/bin/out" -nologo -v q >/dev/null
 if (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null; then echo "port $port is already in use" >&2; exit 1; fi
 mkdir -p "$(dirname "$db")"
 nohup dotnet "$here/bin/out/SqlServer.dll" "$port" "$db" "$here/seed.sql" "$@" >"$here/bin/server.log" 2>&1 &
