@@ -81,8 +81,13 @@ namespace ePracownik.Tests
         [Fact]
         public void Values_of_an_unknown_employee_or_component_are_not_saved()
         {
-            var saved = (JArray)Api.Ok("POST", "Export/HRComponentsValuesAPI", Erp(new { HRDataCollection = new[] { Data(99, "E-mail pracownika", "", "x"), Data(2, "Nieznany", "", "x") } }));
-            Assert.All(saved, d => Assert.False((bool)d["Status"]));
+            var saved = (JArray)Api.Ok("POST", "Export/HRComponentsValuesAPI", Erp(new
+            {
+                HRDataCollection = new[] { Data(99, "E-mail pracownika", "", "x"), Data(2, "Nieznany", "", "x"), Data(2, "Jednostka", "Przydział służbowy", "Księgowość"), Data(99, "Jednostka", "Przydział służbowy", "Księgowość") }
+            }));
+            // Błąd pierwszego rekordu pracownika dotyczy jego rekordów, nie zapisanego wcześniej pracownika.
+            Assert.Equal(new[] { false, false, true, false }, saved.Select(d => (bool)d["Status"]));
+            Assert.All(new[] { saved[0], saved[3] }, d => Assert.Contains("Id Pracownika: 99", (string)d["Error"]));
         }
 
         [Fact]
@@ -101,6 +106,14 @@ namespace ePracownik.Tests
             var positions = InScope(s => s.GetHRComponents(KipTests.Conn(), null, "")).Values.Single(c => c.Id == 14).DictionaryElements;
             Assert.Contains(positions, e => e.ElementName == "Doradca");
             Assert.Contains(Values(new List<int> { 14 }, 3), v => v.Value == "Doradca");
+        }
+
+        [Fact]
+        public void A_value_missing_from_the_dictionary_is_added_by_the_portal_version()
+        {
+            var saved = (JArray)Api.Ok("POST", "Export/HRComponentsValues", Erp(new { HRDataCollection = new[] { Data(2, "Stanowisko", "", "Konsultant", "2027-03-01") } }));
+            Assert.True((bool)saved.Single()["Status"]);
+            Assert.Contains(Values(new List<int> { 14 }, 2), v => v.Value == "Konsultant" && v.Startdate == new DateTime(2027, 3, 1));
         }
 
         [Fact]

@@ -1048,13 +1048,13 @@ namespace ePracownik_out.Data
                             }
                             catch (Exception e)
                             {
-                                // A failure marks every record of the current employee for this
-                                // parent as not saved and stores the message and stack trace on
-                                // them.
-                                string message = $"Błąd podczas zapisu danych kadrowych. Id Pracownika: {epracownikId}, element kadrowy zgrupowany: {hr.ParentComponentName}. " + Environment.NewLine + e.Message;
+                                // A failure marks every record of the failing record's employee
+                                // for this parent as not saved and stores the message and stack
+                                // trace on them.
+                                string message = $"Błąd podczas zapisu danych kadrowych. Id Pracownika: {hr.EmployeeId}, element kadrowy zgrupowany: {hr.ParentComponentName}. " + Environment.NewLine + e.Message;
                                 string stackTrace = e.StackTrace;
                                 CustomLogging.LogMessage(CustomLogging.TracingLevel.ERROR, message + Environment.NewLine + stackTrace);
-                                foreach (var d in data.Where(c => c.EmployeeId == epracownikId && c.ParentComponentName == hr.ParentComponentName))
+                                foreach (var d in data.Where(c => c.EmployeeId == hr.EmployeeId && c.ParentComponentName == hr.ParentComponentName))
                                 {
                                     d.Status = false;
                                     d.Error =  message;
@@ -1234,10 +1234,10 @@ namespace ePracownik_out.Data
                             }
                             catch (Exception e)
                             {
-                                string message = $"Błąd podczas zapisu danych kadrowych. Id Pracownika: {epracownikId}, element kadrowy: {elemName}. " + Environment.NewLine + e.Message;
+                                string message = $"Błąd podczas zapisu danych kadrowych. Id Pracownika: {hr.EmployeeId}, element kadrowy: {elemName}. " + Environment.NewLine + e.Message;
                                 string stackTrace = e.StackTrace;
                                 CustomLogging.LogMessage(CustomLogging.TracingLevel.ERROR, message + Environment.NewLine + stackTrace);
-                                foreach (var d in data.Where(c => c.EmployeeId == epracownikId && c.ParentComponentName == "" && c.ComponentName == elemName))
+                                foreach (var d in data.Where(c => c.EmployeeId == hr.EmployeeId && c.ParentComponentName == "" && c.ComponentName == elemName))
                                 {
                                     d.Status = false;
                                     d.Error = message;
@@ -1527,7 +1527,7 @@ namespace ePracownik_out.Data
                                 wart = kadrowe.DodajDanaKadrowa(0, hr.Start, hr.Finish);
                             }
 
-                            mxKD.IMxKdWartoscKadrowaSlownik wartDict = wart.Wartosc as mxKD.IMxKdWartoscKadrowaSlownik;
+                            mxKD.IMxKdWartoscKadrowaSlownik wartDict = wart as mxKD.IMxKdWartoscKadrowaSlownik;
 
                             if (wartDict != null && !string.IsNullOrEmpty(hr.Value))
                             {
@@ -1557,7 +1557,7 @@ namespace ePracownik_out.Data
                                         kadrowe.EdycjaDanychWZamknietymOkresie = true;
                                         kadrowe.WyczyscKolekcje();
                                         kadrowe.DataObowiazywania(hr.Start, hr.Finish);
-                                        kadrowe.DodajElement(hr.ParentComponentName);
+                                        kadrowe.DodajElement(hr.ComponentName);
                                         if (kadrowe[0] != 0)
                                         {
                                             kadrowe.UsunWartoscKadrowa(0, 0, 0);
@@ -1570,7 +1570,7 @@ namespace ePracownik_out.Data
                                         {
                                             wart = kadrowe.DodajDanaKadrowa(0, hr.Start, hr.Finish);
                                         }
-                                        wartDict = wart.Wartosc[hr.DataIndex] as IMxKdWartoscKadrowaSlownik;
+                                        wartDict = wart as IMxKdWartoscKadrowaSlownik;
 
                                         for (int dict = 0; dict < slownik.LiczbaPozycji; dict++)
                                         {
