@@ -29,9 +29,8 @@ namespace ePracownik.Tests
         [Fact]
         public void Wrong_key_is_refused()
         {
-            var (status, body) = Api.Send("GET", "Import/HRComponents?Key=zly");
-            Assert.NotEqual(200, status);
-            Assert.Contains("HttpResponseException", body);
+            Assert.Equal(401, Api.Send("GET", "Import/HRComponents?Key=zly").Status);
+            Assert.Equal(401, Api.Send("POST", "Export/WorkTimeAPI", new { Key = "zly" }).Status);
         }
 
         [Fact]

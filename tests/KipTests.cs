@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Linq;
 using ePracownik_out.Data;
 using ePracownik_out.Helpers;
@@ -31,6 +32,15 @@ namespace ePracownik.Tests
 
         static object With(object extra) => JObject.FromObject(Sql).Merge2(JObject.FromObject(extra));
 
+        static void Exec(string sql)
+        {
+            using (var con = new SqlConnection(ConnectionStringHelper.GetConnectionStringFromWebConfig()))
+            {
+                con.Open();
+                new SqlCommand(sql, con).ExecuteNonQuery();
+            }
+        }
+
         [Theory]
         [InlineData("POST", "Import/EmployeesConfiguration")]
         [InlineData("GET", "Import/OrganizationalStructure?key=x")]
@@ -50,6 +60,12 @@ namespace ePracownik.Tests
         {
             var conn = ConnectionStringHelper.GetConnectionStringFromWebConfig();
             new DbHelper(conn).DbUpgradeExecute();
+            new DbHelper(conn).DbUpgradeExecute();
+            Assert.NotEmpty(CommonRepository.GetUsersAccordingToTemplates(conn, ""));
+            // Wdrożenie przerwane na widoku zostaje powtórzone przy następnym wywołaniu.
+            Exec("DROP TABLE KD.ePra_db_version; DROP VIEW dbo.ePra_employee_config_base; CREATE TABLE dbo.ePra_employee_config_base (x int)");
+            Assert.ThrowsAny<Exception>(() => new DbHelper(conn).DbUpgradeExecute());
+            Exec("DROP TABLE dbo.ePra_employee_config_base");
             new DbHelper(conn).DbUpgradeExecute();
             Assert.NotEmpty(CommonRepository.GetUsersAccordingToTemplates(conn, ""));
         }
@@ -92,6 +108,21 @@ namespace ePracownik.Tests
                 var values = repo.GetPayrollValues(Conn(), new DateTime(2026, 1, 1), new DateTime(2026, 12, 31), null, "LS_SYNCHROT").Result;
                 Assert.Equal(new[] { "Biuro:8", "Biuro:6.5", "Produkcja:120", "Produkcja:95" }, values.Select(v => $"{v.templateName}:{v.value}"));
                 Assert.Equal(new DateTime(2026, 12, 3, 6, 0, 0), values[2].endDate);
+                // Po synchronizacji: wiersz z usun = 1 jest do usunięcia, z usun = 0 do zmiany.
+                var since = repo.GetPayrollValues(Conn(), new DateTime(2026, 1, 1), new DateTime(2026, 12, 31), new DateTime(2026, 12, 2, 7, 0, 0), "LS_SYNCHROT").Result;
+                Assert.Equal(new[] { "create", "create", "update", "delete" }, since.Select(v => v.action.ToString()));
+                // Dzień, którego wzorzec ma pusty cykl, jest pomijany, a reszta importu zostaje.
+                Exec("INSERT INTO KD.SCH_CZAS (id, typ, poc, kon) VALUES (12, 0, 0, 0);" +
+                    "INSERT INTO KD.INST_SCH_CZAS VALUES (12, 4, 50, '2026-11-01 00:00:00.000', 0, '2026-11-02 00:00:00.000', '2026-11-02 00:00:00.000', 20261101000000);" +
+                    "INSERT INTO KD.LS_SYNCHROT VALUES (4, 'Biuro', '2026-11-02 00:00:00.000', 2, 'NB-1', 'GODZ', 8.0, 8.0, 'h', 0, '2026-11-03 00:00:00.000', 0)");
+                try
+                {
+                    Assert.Equal(4, repo.GetPayrollValues(Conn(), new DateTime(2026, 1, 1), new DateTime(2026, 12, 31), null, "LS_SYNCHROT").Result.Count);
+                }
+                finally
+                {
+                    Exec("DELETE FROM KD.LS_SYNCHROT WHERE pracownik = 4; DELETE FROM KD.INST_SCH_CZAS WHERE wzorzec = 12; DELETE FROM KD.SCH_CZAS WHERE id = 12");
+                }
                 WebAPIConfig.settings = null;
                 Assert.Empty(repo.GetPayrollValues(Conn(), new DateTime(2026, 1, 1), new DateTime(2026, 12, 31), null, "LS_SYNCHROT").Result);
             }
@@ -111,6 +142,28 @@ namespace ePracownik.Tests
             Assert.Contains(produkcja.users, u => u.foreignId == 2 && u.isManager && !u.isEmployee);
             var self = repo.GetEmployeesConfiguration(Conn(), new List<string> { "Employee", "2" }, "").Result;
             Assert.Equal(2, self.Users.Single().foreignId);
+            // Kierownik widzi grupy, w których jest przełożonym (203) albo zastępcą (201).
+            var manager = repo.GetEmployeesConfiguration(Conn(), new List<string> { "Manager", "2" }, "").Result;
+            Assert.Equal(new[] { 1, 3 }, manager.Users.Select(u => u.foreignId).OrderBy(i => i));
+        }
+
+        [Fact]
+        public void Employees_configuration_from_the_organisational_structure()
+        {
+            Exec("INSERT INTO KD.SKLADNIKI (id, nazwa) VALUES (900, 'Struktura organizacyjna')");
+            try
+            {
+                // Dział produkcji nie ma kierownika ani zastępcy, a umowa pracownika 3 nie ma końca.
+                var all = repo.GetEmployeesConfiguration(Conn(), new List<string> { "HRManager" }, "").Result;
+                Assert.Equal(new[] { 1, 2, 3 }, all.Users.Select(u => u.foreignId).OrderBy(i => i));
+                Assert.Contains(all.Groups.Single(g => g.foreignId == 3).users, u => u.foreignId == 3 && u.managerForeignId == 0);
+                var manager = repo.GetEmployeesConfiguration(Conn(), new List<string> { "Manager", "1" }, "").Result;
+                Assert.Equal(new[] { 1 }, manager.Users.Select(u => u.foreignId));
+            }
+            finally
+            {
+                Exec("DELETE FROM KD.SKLADNIKI WHERE id = 900; DELETE FROM KD.ePra_LastTimestamp WHERE definition_id = 900");
+            }
         }
 
         [Fact]

@@ -29,7 +29,7 @@ namespace ePracownik_out.Controllers
             {
                 if (!_securityHelper.IsAuthorized(connectionParams.Key))
                 {
-                    throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                    return Unauthorized();
                 }
                 LogMessage(TracingLevel.DEBUG, "Aktualizacja danych kadrowych (HRComponentsValuesAPI)");
                 LogMessage(TracingLevel.DEBUG, "--- Otrzymane dane: ---");
@@ -55,7 +55,7 @@ namespace ePracownik_out.Controllers
             {
                 if (!_securityHelper.IsAuthorized(connectionParams.Key))
                 {
-                    throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                    return Unauthorized();
                 }
                 LogMessage(TracingLevel.DEBUG, "Aktualizacja danych kadrowych (HRComponentsValues)");
                 LogMessage(TracingLevel.DEBUG, "--- Otrzymane dane: ---");
@@ -81,7 +81,7 @@ namespace ePracownik_out.Controllers
             {
                 if (!_securityHelper.IsAuthorized(connectionParams.Key))
                 {
-                    throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                    return Unauthorized();
                 }
                 scope = HRFrameworkScope.GetInstance(connectionParams.Server, connectionParams.InitialCatalog, connectionParams.UserErp, connectionParams.PasswordErp);
                 var retRes = scope.SaveHRUcpSettlementsCollectionByXML(connectionParams.HRUcpSettlementCollection, ConnectionStringHelper.GetERPConnectionString(connectionParams));
@@ -109,7 +109,7 @@ namespace ePracownik_out.Controllers
                 {
                     if (!_securityHelper.IsAuthorized(connectionParams.Key))
                     {
-                        throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                        return Unauthorized();
                     }
                 }
                 else
@@ -117,7 +117,7 @@ namespace ePracownik_out.Controllers
                     licenceData = _securityHelper.DecryptAndDeserialize();
                     if (connectionParams.Key != licenceData.GetBase64SerialERP())
                     {
-                        throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                        return Unauthorized();
                     }
                     connectionString = ConnectionStringHelper.GetConnectionStringFromWebConfig();
                     userErp = licenceData.GetSerialERP();
@@ -154,7 +154,7 @@ namespace ePracownik_out.Controllers
             {
                 if (!_securityHelper.IsAuthorized(connectionParams.Key))
                 {
-                    throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                    return Unauthorized();
                 }
                 scope = HRFrameworkScope.GetInstance(connectionParams.Server, connectionParams.InitialCatalog, connectionParams.UserErp, connectionParams.PasswordErp);
                 var retRes = scope.DeleteHREventsCollection(ConnectionStringHelper.GetERPConnectionString(connectionParams), connectionParams.HREventCollection);
@@ -177,7 +177,7 @@ namespace ePracownik_out.Controllers
             {
                 if (!_securityHelper.IsAuthorized(connectionParams.Key))
                 {
-                    throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                    return Unauthorized();
                 }
                 LogMessage(TracingLevel.DEBUG, "Aktualizacja grafików w KIP");
                 LogMessage(TracingLevel.DEBUG, "--- Otrzymane dane: ---");
@@ -202,7 +202,7 @@ namespace ePracownik_out.Controllers
             {
                 if (!_securityHelper.IsAuthorized(connectionParams.Key))
                 {
-                    throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                    return Unauthorized();
                 }
                 _workTimeRepo.DeleteRedundantWorkTime(ConnectionStringHelper.GetERPConnectionString(connectionParams));
                 return Ok();

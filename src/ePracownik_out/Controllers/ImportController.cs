@@ -36,7 +36,7 @@ namespace ePracownik_out.Controllers
                 if (!_securityHelper.licenceValidationEnabled)
                 {
                     if (!_securityHelper.IsAuthorized(connectionParams.Key))
-                        throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                        return Unauthorized();
 
                     _connString = ConnectionStringHelper.GetERPConnectionString(connectionParams);
                 }
@@ -44,7 +44,7 @@ namespace ePracownik_out.Controllers
                 {
                     decLicXml = _securityHelper.DecryptAndDeserialize();
                     if (connectionParams.Key != decLicXml.GetBase64SerialERP())
-                        throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                        return Unauthorized();
 
                     _connString = ConnectionStringHelper.GetConnectionStringFromWebConfig();
                 }
@@ -141,7 +141,7 @@ namespace ePracownik_out.Controllers
             try
             {
                 if (!_securityHelper.IsAuthorized(connectionParams.Key))
-                    throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                    return Unauthorized();
 
                 DbHelper db = new DbHelper(ConnectionStringHelper.GetERPConnectionString(connectionParams));
                 db.DbUpgradeExecute();
@@ -172,7 +172,7 @@ namespace ePracownik_out.Controllers
                 if (!_securityHelper.licenceValidationEnabled)
                 {
                     if (!_securityHelper.IsAuthorized(connectionParams.Key))
-                        throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                        return Unauthorized();
 
                     _connString = ConnectionStringHelper.GetERPConnectionString(connectionParams);
                 }
@@ -180,7 +180,7 @@ namespace ePracownik_out.Controllers
                 {
                     decLicXml = _securityHelper.DecryptAndDeserialize();
                     if (connectionParams.Key != decLicXml.GetBase64SerialERP())
-                        throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                        return Unauthorized();
 
                     _connString = ConnectionStringHelper.GetConnectionStringFromWebConfig();
                     _sznomkasupportskod = decLicXml.GetSerialERP();
@@ -231,7 +231,7 @@ namespace ePracownik_out.Controllers
                 if (!_securityHelper.licenceValidationEnabled)
                 {
                     if (!_securityHelper.IsAuthorized(connectionParams.Key))
-                        throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                        return Unauthorized();
 
                     _connString = ConnectionStringHelper.GetERPConnectionString(connectionParams);
                 }
@@ -239,7 +239,7 @@ namespace ePracownik_out.Controllers
                 {
                     decLicXml = _securityHelper.DecryptAndDeserialize();
                     if (connectionParams.Key != decLicXml.GetBase64SerialERP())
-                        throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                        return Unauthorized();
 
                     _connString = ConnectionStringHelper.GetConnectionStringFromWebConfig();
                     _sznomkasupportskod = decLicXml.GetSerialERP();
@@ -322,7 +322,7 @@ namespace ePracownik_out.Controllers
             try
             {
                 if (!_securityHelper.IsAuthorized(connectionParams.Key))
-                    throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                    return Unauthorized();
 
                 DbHelper db = new DbHelper(ConnectionStringHelper.GetERPConnectionString(connectionParams));
                 db.DbUpgradeExecute();
@@ -355,7 +355,7 @@ namespace ePracownik_out.Controllers
                 if (!_securityHelper.licenceValidationEnabled)
                 {
                     if (!_securityHelper.IsAuthorized(connectionParams.Key))
-                        throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                        return Unauthorized();
 
                     _connString = ConnectionStringHelper.GetERPConnectionString(connectionParams);
                 }
@@ -363,7 +363,7 @@ namespace ePracownik_out.Controllers
                 {
                     decLicXml = _securityHelper.DecryptAndDeserialize();
                     if (connectionParams.Key != decLicXml.GetBase64SerialERP())
-                        throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                        return Unauthorized();
 
                     _connString = ConnectionStringHelper.GetConnectionStringFromWebConfig();
                     _sznomkasupportskod = decLicXml.GetSerialERP();
@@ -397,7 +397,7 @@ namespace ePracownik_out.Controllers
                 if (!_securityHelper.licenceValidationEnabled)
                 {
                     if (!_securityHelper.IsAuthorized(connectionParams.Key))
-                        throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                        return Unauthorized();
 
                     _connString = ConnectionStringHelper.GetERPConnectionString(connectionParams);
                 }
@@ -405,7 +405,7 @@ namespace ePracownik_out.Controllers
                 {
                     decLicXml = _securityHelper.DecryptAndDeserialize();
                     if (connectionParams.Key != decLicXml.GetBase64SerialERP())
-                        throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                        return Unauthorized();
 
                     _connString = ConnectionStringHelper.GetConnectionStringFromWebConfig();
                     _sznomkasupportskod = decLicXml.GetSerialERP();
@@ -438,7 +438,7 @@ namespace ePracownik_out.Controllers
                 string _sznomkasupportskod = "";
                 decLicXml = _securityHelper.DecryptAndDeserialize();
                 if (connectionParams.Key != decLicXml.GetBase64SerialERP())
-                    throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                    return Unauthorized();
 
                 _connString = ConnectionStringHelper.GetConnectionStringFromWebConfig();
                 _sznomkasupportskod = decLicXml.GetSerialERP();
@@ -470,7 +470,7 @@ namespace ePracownik_out.Controllers
                 string _sznomkasupportskod = "";
                 decLicXml = _securityHelper.DecryptAndDeserialize();
                 if (connectionParams.Key != decLicXml.GetBase64SerialERP())
-                    throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                    return Unauthorized();
 
                 _connString = ConnectionStringHelper.GetConnectionStringFromWebConfig();
                 _sznomkasupportskod = decLicXml.GetSerialERP();
@@ -498,7 +498,7 @@ namespace ePracownik_out.Controllers
             try
             {
                 if (!_securityHelper.IsAuthorized(connectionParams.Key))
-                    throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                    return Unauthorized();
 
                 DbHelper db = new DbHelper(ConnectionStringHelper.GetERPConnectionString(connectionParams));
                 db.DbUpgradeExecute();
@@ -528,7 +528,7 @@ namespace ePracownik_out.Controllers
             try
             {
                 if (!_securityHelper.IsAuthorized(connectionParams.Key))
-                    throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                    return Unauthorized();
 
                 DbHelper db = new DbHelper(ConnectionStringHelper.GetERPConnectionString(connectionParams));
                 db.DbUpgradeExecute();
@@ -556,7 +556,7 @@ namespace ePracownik_out.Controllers
             try
             {
                 if (!_securityHelper.IsAuthorized(connectionParams.Key))
-                    throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                    return Unauthorized();
 
                 DbHelper db = new DbHelper(ConnectionStringHelper.GetERPConnectionString(connectionParams));
                 db.DbUpgradeExecute();
@@ -581,7 +581,7 @@ namespace ePracownik_out.Controllers
             try
             {
                 if (!_securityHelper.IsAuthorized(connectionParams.Key))
-                    throw new HttpResponseException(HttpStatusCode.Unauthorized);
+                    return Unauthorized();
 
                 List<DictionaryElement> result = await _repo.GetOrdersDictionary(ConnectionStringHelper.GetERPConnectionString(connectionParams), connectionParams.StartDate, connectionParams.EndDate);
 
@@ -695,6 +695,9 @@ namespace ePracownik_out.Controllers
             try
             {
                 List<HREventInstance> result = await _repo.GetR2PHRAllEventInstances(connectionParam);
+                // Brak listy: nieudane logowanie do Płatnika.
+                if (result == null)
+                    return Unauthorized();
                 return Ok(result);
             }
             catch (Exception ex)

@@ -157,8 +157,8 @@ namespace ePracownik_out.Data
             if (createOrAlterVariable.Contains("CREATE"))
             {
                 // Inserted in the same batch as CREATE TABLE, so UpdateDbVersion later has exactly
-                // one row to update.
-                structureDefinition += String.Format("INSERT INTO [KD].[ePra_Db_Version] (db_version) VALUES('{0}')", DB_VERSION);
+                // one row to update. It holds no version until every structure is deployed.
+                structureDefinition += "INSERT INTO [KD].[ePra_Db_Version] (db_version) VALUES('')";
                 UpgradeDb(structureDefinition, connection);
             }
 
@@ -362,9 +362,10 @@ namespace ePracownik_out.Data
             BEGIN
 	            insert into [KD].[ePra_LastTimestamp] (definition_id, last_modified, operation_type, object_type) select 
 	            id, getdate(), 'C', 0 from inserted 	
-            END;           
-            ALTER TABLE [KD].[SKLADNIKI] ENABLE TRIGGER [trSKLADNIKI_insert]";
+            END;";
             UpgradeDb(structureDefinition, connection);
+            // ENABLE TRIGGER runs in its own batch, so it is not part of the trigger body.
+            UpgradeDb("ALTER TABLE [KD].[SKLADNIKI] ENABLE TRIGGER [trSKLADNIKI_insert]", connection);
 
             createOrAlterVariable = (CheckDbStructureExists(TRIGGER_2_NAME, "", sqlStructureType.trigger, connection)) ? "ALTER " : "CREATE ";
             // Delete first, then insert, because definition_id is the primary key; an updated row
@@ -380,9 +381,9 @@ namespace ePracownik_out.Data
 
 	            insert into [KD].[ePra_LastTimestamp] (definition_id, last_modified, operation_type, object_type) select 
 	            id, getdate(), 'U', 0 from inserted 	
-            END;            
-            ALTER TABLE [KD].[SKLADNIKI] ENABLE TRIGGER [trSKLADNIKI_update]";
+            END;";
             UpgradeDb(structureDefinition, connection);
+            UpgradeDb("ALTER TABLE [KD].[SKLADNIKI] ENABLE TRIGGER [trSKLADNIKI_update]", connection);
 
             createOrAlterVariable = (CheckDbStructureExists(TRIGGER_3_NAME, "", sqlStructureType.trigger, connection)) ? "ALTER " : "CREATE ";
             // The entry for a deleted row is kept with operation 'D', so readers of
@@ -398,9 +399,9 @@ namespace ePracownik_out.Data
 
 	            insert into [KD].[ePra_LastTimestamp] (definition_id, last_modified, operation_type, object_type) select 
 	            id, getdate(), 'D', 0 from deleted 	
-            END;            
-            ALTER TABLE [KD].[SKLADNIKI] ENABLE TRIGGER [trSKLADNIKI_delete]";
+            END;";
             UpgradeDb(structureDefinition, connection);
+            UpgradeDb("ALTER TABLE [KD].[SKLADNIKI] ENABLE TRIGGER [trSKLADNIKI_delete]", connection);
 
         }
     }

@@ -120,14 +120,13 @@ namespace ePracownik_out.Data
                         {
                             if (reader.Read())
                             {
-                                // The number of list positions is the length of the cycle. A cycle
-                                // of zero would make the division in GetNumberOfDayFromSchema
-                                // throw.
+                                // The number of list positions is the length of the cycle.
                                 count = reader.GetInt32(0);
-                                // If the count query returns no row, dayFromSchema stays 0 and the
-                                // position lookup below then finds nothing, so the outputs stay
-                                // null.
-                                dayFromSchema = GetNumberOfDayFromSchema(offset, data_poc, currentDay, count);
+                                // If the count query returns no row or the cycle is empty,
+                                // dayFromSchema stays 0 and the position lookup below then finds
+                                // nothing, so the outputs stay null.
+                                if (count > 0)
+                                    dayFromSchema = GetNumberOfDayFromSchema(offset, data_poc, currentDay, count);
                             }
                         }
                         query = @"SELECT poc, kon FROM KD.SCH_CZAS WHERE id = (SELECT TOP 1 id_elem FROM KD.LISTY WHERE id_owner = @Id AND position = @Position)";
@@ -531,7 +530,7 @@ namespace ePracownik_out.Data
                                 {
                                     payrollValue.action = ActionType.create;
                                 }
-                                else if (synchronizationTemplates == "LS_SYNCHROT" && usuwane == "0")
+                                else if (synchronizationTemplate == "LS_SYNCHROT" && usuwane == "1")
                                 {
                                     payrollValue.action = ActionType.delete;
                                 }
@@ -614,6 +613,7 @@ namespace ePracownik_out.Data
                     R2PAPI.GetLastError(buf);
                     CustomLogging.LogMessage(CustomLogging.TracingLevel.ERROR, "Błąd: GetR2PEmployees [R2PAPI.OpenTable(PRACOWNICY)]");
                     CustomLogging.LogMessage(CustomLogging.TracingLevel.ERROR, buf.ToString());
+                    R2PAPICommon.CloseConnections(connectionParams.R2PlatnikUser);
                     return (null, System.Net.HttpStatusCode.BadRequest);
                 }
                 int dzialyH = R2PAPI.OpenTable("DZIAŁY", false);
@@ -622,6 +622,7 @@ namespace ePracownik_out.Data
                     R2PAPI.GetLastError(buf);
                     CustomLogging.LogMessage(CustomLogging.TracingLevel.ERROR, "Błąd: GetR2PEmployees [R2PAPI.OpenTable(DZIAŁY)]");
                     CustomLogging.LogMessage(CustomLogging.TracingLevel.ERROR, buf.ToString());
+                    R2PAPICommon.CloseConnections(connectionParams.R2PlatnikUser);
                     return (null, System.Net.HttpStatusCode.BadRequest);
                 }
                 int oddzialyH = R2PAPI.OpenTable("ODDZIAŁY", false);
@@ -630,6 +631,7 @@ namespace ePracownik_out.Data
                     R2PAPI.GetLastError(buf);
                     CustomLogging.LogMessage(CustomLogging.TracingLevel.ERROR, "Błąd: GetR2PEmployees [R2PAPI.OpenTable(ODDZIAŁY)]");
                     CustomLogging.LogMessage(CustomLogging.TracingLevel.ERROR, buf.ToString());
+                    R2PAPICommon.CloseConnections(connectionParams.R2PlatnikUser);
                     return (null, System.Net.HttpStatusCode.BadRequest);
                 }
                 int zespolyH = R2PAPI.OpenTable("ZESPOŁY", false);
@@ -638,6 +640,7 @@ namespace ePracownik_out.Data
                     R2PAPI.GetLastError(buf);
                     CustomLogging.LogMessage(CustomLogging.TracingLevel.ERROR, "Błąd: GetR2PEmployees [R2PAPI.OpenTable(ZESPOŁY)]");
                     CustomLogging.LogMessage(CustomLogging.TracingLevel.ERROR, buf.ToString());
+                    R2PAPICommon.CloseConnections(connectionParams.R2PlatnikUser);
                     return (null, System.Net.HttpStatusCode.BadRequest);
                 }
                 int jednostkiH = R2PAPI.OpenTable("JEDNOSTKI", false);
@@ -646,6 +649,7 @@ namespace ePracownik_out.Data
                     R2PAPI.GetLastError(buf);
                     CustomLogging.LogMessage(CustomLogging.TracingLevel.ERROR, "Błąd: GetR2PEmployees [R2PAPI.OpenTable(JEDNOSTKI)]");
                     CustomLogging.LogMessage(CustomLogging.TracingLevel.ERROR, buf.ToString());
+                    R2PAPICommon.CloseConnections(connectionParams.R2PlatnikUser);
                     return (null, System.Net.HttpStatusCode.BadRequest);
                 }
 
@@ -714,10 +718,9 @@ namespace ePracownik_out.Data
                             R2PAPI.TableNext(pracownicyH);
                             continue;
                         }
-                        // When idGrupy is 0, no locate is done, so Nazwa comes from whatever
-                        // record that handle is currently on.
+                        // When idGrupy is 0, no locate is done and the employee has no group name.
                         R2PAPI.GetTableFieldAsString(tableHandler, "Nazwa", buf);
-                        string nazwa = buf.ToString();
+                        string nazwa = idGrupy > 0 ? buf.ToString() : "";
 
                         //Wyciągnięcie idElementu stanowiska na którym pracuje pracownik - stanowisko dziedziczy najwyższy przełożony
                         int x_ipracownika = R2PAPI.GetTableFieldAsInteger(pracownicyH, "X_IPracownika");
@@ -773,6 +776,7 @@ namespace ePracownik_out.Data
                         R2PAPI.GetLastError(buf);
                         CustomLogging.LogMessage(CustomLogging.TracingLevel.ERROR, "Błąd: GetR2PEmployees [R2PAPI.TableLocate(PRACOWNICY => Nazwisko;Imie)]");
                         CustomLogging.LogMessage(CustomLogging.TracingLevel.ERROR, buf.ToString());
+                        R2PAPICommon.CloseConnections(connectionParams.R2PlatnikUser);
                         return (null, System.Net.HttpStatusCode.NotFound);
                     }
 
@@ -846,8 +850,8 @@ namespace ePracownik_out.Data
                 ExportUsersModel model = new ExportUsersModel();
                 model.Users = users;
                 model.Groups = groups;
-                // The connections are closed on success here and in the catch block. The early
-                // error returns above leave them open.
+                // The connections are closed on success here, on the early error returns above
+                // and in the catch block.
                 R2PAPICommon.CloseConnections(connectionParams.R2PlatnikUser);
                 return (model, System.Net.HttpStatusCode.OK);
             }

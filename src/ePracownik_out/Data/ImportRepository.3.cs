@@ -66,7 +66,7 @@ namespace ePracownik_out.Data
                 EKWIWALENT AS godzinowy, ODGODZ as godzinaOd, DOGODZ as godzinaDo
                 FROM HISTORIA HIST
                 JOIN KART_URL KARTA ON HIST.X_I = KARTA.X_I_HISTORII
-                WHERE L = 0 AND STATUS = 0 AND KARTA.OD >= '{connectionParams.StartDate}'
+                WHERE L = 0 AND STATUS = 0 AND KARTA.OD >= '{connectionParams.StartDate:yyyy-MM-dd}'
                 ORDER BY HIST.X_IPracownik, KARTA.R_DNIA, KARTA.OD";
             int queryId = R2PAPI.OpenQuery(query, false);
             if (queryId > 0)
@@ -118,7 +118,7 @@ namespace ePracownik_out.Data
             string query = $@"SELECT NIEOBECNOSCI.X_I As kartaId, HIST.X_IPracownik as idPracownika, NIEOBECNOSCI.Rodzaj_nieobecnosci as rodzaj, NIEOBECNOSCI.OD as poczatek, NIEOBECNOSCI.DO as koniec
                 FROM HISTORIA HIST
                 JOIN OKRESHIS NIEOBECNOSCI ON HIST.X_I = NIEOBECNOSCI.X_IHistoria
-                WHERE NIEOBECNOSCI.OD >= '{connectionParams.StartDate}'
+                WHERE NIEOBECNOSCI.OD >= '{connectionParams.StartDate:yyyy-MM-dd}'
                 ORDER BY HIST.X_IPracownik, NIEOBECNOSCI.Rodzaj_nieobecnosci, NIEOBECNOSCI.OD";
             int queryId = R2PAPI.OpenQuery(query, false);
             if (queryId > 0)
@@ -147,11 +147,14 @@ namespace ePracownik_out.Data
         }
         /// <summary>
         /// Puts event cards first, then absences. Each helper opens and closes its own connection.
+        /// Null when a helper could not connect.
         /// </summary>
         public async Task<List<HREventInstance>> GetR2PHRAllEventInstances(R2PlatnikConnectionModelEventInstances connectionParams)
         {
             IEnumerable<HREventInstance> r2pEvents = await GetR2PHREventsInstances(connectionParams);
             List<HREventInstance> r2pAbsences = await GetR2PHRAbsenceInstances(connectionParams);
+            if (r2pEvents == null || r2pAbsences == null)
+                return null;
             IEnumerable<HREventInstance> r2peventInstances = r2pAbsences;
             var eventsInstances = r2pEvents.Concat(r2peventInstances);
 
@@ -310,13 +313,13 @@ namespace ePracownik_out.Data
                     Lista.Od as okresBazowy, LISTA.Data_wyplaty_PIT as okresPit, LISTA.Data_wyplaty_ZUS okresZus, LISTA.X_IDefList as idDefinicjiListy
                     FROM[R2P_platnik10_dane_1].[dbo].[POZLSKL]  JOIN NPOZLIST ON POZLSKL.X_I_POZL = NPOZLIST.X_I
                     JOIN[R2P_platnik10_dane_1].[dbo].[LISTA] ON LISTA.X_I = X_ILista
-                    WHERE LISTA.Od >= '{connectionParams.StartDate}' AND LISTA.Do < '{finishDate}'
-                    UNION
+                    WHERE LISTA.Od >= '{connectionParams.StartDate:yyyy-MM-dd}' AND LISTA.Do < '{finishDate:yyyy-MM-dd}'
+                    UNION ALL
                     SELECT NPOZLIST.X_IPracownik as idPracownika, (POZLSYS.X_I_SYS + {R2HRComponentsHelper.PolesysIdIncrementation}) as idSkladnika, POZLSYS.WW as wartosc,
                     Lista.Od as okresBazowy, LISTA.Data_wyplaty_PIT as okresPit, LISTA.Data_wyplaty_ZUS okresZus, LISTA.X_IDefList as idDefinicjiListy
                     FROM[R2P_platnik10_dane_1].[dbo].[POZLSYS]  JOIN NPOZLIST ON POZLSYS.X_I_POZL = NPOZLIST.X_I
                     JOIN[R2P_platnik10_dane_1].[dbo].[LISTA] ON LISTA.X_I = X_ILista
-                    WHERE LISTA.Od >= '{connectionParams.StartDate}' AND LISTA.Do < '{finishDate}'";
+                    WHERE LISTA.Od >= '{connectionParams.StartDate:yyyy-MM-dd}' AND LISTA.Do < '{finishDate:yyyy-MM-dd}'";
 
                 queryId = R2PAPI.OpenQuery(queryUnion, false);
 

@@ -120,9 +120,9 @@ namespace ePracownik_out.Data
                 // today. Converting getdate() through style 112 (yyyymmdd) strips the time part.
                 string getOrganizationalStructureEmployeesSql = "SELECT ps.id, ISNULL(ps.imie, '') as imie, ISNULL(ps.nazwisko , '') as nazwisko, ISNULL(pz.typ_pz , '') as typ_pz, ISNULL(pp.pesel,'') as pesel" +
                     ",ISNULL(pz.email, '') as email, ISNULL(pz.Guid, '') as guid" +
-                    ",pz.data_od as date_od, ISNULL(pz.data_do, '2055-05-05') as date_do" +
+                    ",ISNULL(pz.data_od, '1990-01-01') as date_od, ISNULL(pz.data_do, '2055-05-05') as date_do" +
                     ",vdd.id as id_erp_grupy, ISNULL(vdd.nazwa, '') as name_erp_grupy" +
-                    ",m.id as id_erp_manager, d.id as id_erp_deputy" +
+                    ",ISNULL(m.erp_id_manager, 0) as id_erp_manager, ISNULL(d.erp_id_deputy, 0) as id_erp_deputy" +
                     " FROM KADRY.dbo.dss_slodp dd" +
                     " LEFT JOIN Kadry.dbo.dss_struktd vdd on vdd.id = dd.id_parent" +
                     " JOIN kadry.dbo.def_stanowisk d1 on d1.id = dd.stanowisko" +
@@ -155,6 +155,7 @@ namespace ePracownik_out.Data
                 // The role checks go from widest to narrowest access. A caller holding both
                 // HRManager and Manager gets the HRManager view, and every branch must end with
                 // the same ORDER BY.
+                int managerId = 0;
                 if (roles.Contains("HRManager"))//HRManager ma dostęp do wszystkich kategorii podległości
                 {
                     getOrganizationalStructureEmployeesSql = getOrganizationalStructureEmployeesSql.Insert(getOrganizationalStructureEmployeesSql.Length, " order by ps.nazwisko, ps.imie, vdd.nazwa");
@@ -162,12 +163,14 @@ namespace ePracownik_out.Data
 
                 else if (roles.Contains("Manager"))
                 {
+                    // Like Employee, the Manager passes his own employee id as the last role entry.
+                    managerId = Int32.Parse(roles.Last());
                     // This fragment is appended after the base WHERE, so it must start with "
                     // and". It narrows the rows to employees found through the manager and deputy
                     // subqueries.
                     string managerSql = " and ps.id in " +
-                        "(select m.id_erp_employee from" +
-                        "(select ps.id as id_erp_employee ,m.id as manager_id  from KADRY.dbo.dss_slodp dd" +
+                        "(select t1.id_erp_employee from" +
+                        "(select ps.id as id_erp_employee ,m.erp_id_manager as manager_id  from KADRY.dbo.dss_slodp dd" +
                         " left join Kadry.dbo.dss_struktd vdd on vdd.id = dd.id_parent" +
                         " LEFT JOIN kadry.dbo.def_stanowisk d1 on d1.id = dd.stanowisko" +
                         " join kadry.dbo.prc_pracow p1 on p1.stanowisko_id = d1.id" +
@@ -175,22 +178,22 @@ namespace ePracownik_out.Data
                         " JOIN KD.Pracownicy ps on ps.id = pd.kdstruct" +
                         " left join" +
                         " (" +
-                        " select ps.id as erp_id_manager, dd.id_parent as group_id " +
+                        " select ps.id as erp_id_manager, dd.id_parent as group_id, dd.data_od as date_od, dd.data_do as date_do " +
                         " from KADRY.dbo.dss_slodp dd" +
                         " join kadry.dbo.def_stanowisk d1 on d1.id = dd.stanowisko" +
                         " join kadry.dbo.prc_pracow p1 on p1.stanowisko_id = d1.id" +
                         " JOIN kadry.dbo.prc_dane pd on pd.id = p1.prc_dane_id" +
                         " JOIN KD.Pracownicy ps on ps.id = pd.kdstruct" +
-                        " )m on m.group_id = vdd.id and dd.przelozony = 2 where cast(getdate() as date) >= m.date_od and (cast(getdate() as date) <= m.date_do or m.date_do is null)" +
+                        " )m on m.group_id = vdd.id and dd.przelozony = 2 and cast(getdate() as date) >= m.date_od and (cast(getdate() as date) <= m.date_do or m.date_do is null)" +
                         " left join" +
                         " (" +
-                        " select ps.id as erp_id_deputy, dd.id_parent as group_id" +
+                        " select ps.id as erp_id_deputy, dd.id_parent as group_id, dd.data_od as date_od, dd.data_do as date_do" +
                         " from KADRY.dbo.dss_slodp dd" +
                         " join kadry.dbo.def_stanowisk d1 on d1.id = dd.stanowisko" +
                         " join kadry.dbo.prc_pracow p1 on p1.stanowisko_id = d1.id" +
                         " JOIN kadry.dbo.prc_dane pd on pd.id = p1.prc_dane_id" +
                         " JOIN KD.Pracownicy ps on ps.id = pd.kdstruct" +
-                        " )d on d.group_id = vdd.id and vdd.id_przell is not null where cast(getdate() as date) >= d.date_od and (cast(getdate() as date) <= d.date_do or d.date_do is null)) as t1 " +
+                        " )d on d.group_id = vdd.id and vdd.id_przell is not null and cast(getdate() as date) >= d.date_od and (cast(getdate() as date) <= d.date_do or d.date_do is null)) as t1 " +
                         "left join" +
                         "(select ps.id as managerId ,d.id_parent from KADRY.dbo.dss_slodp d" +
                         " left join kadry.dbo.def_stanowisk d1 on d1.id = d.stanowisko" +
@@ -198,7 +201,7 @@ namespace ePracownik_out.Data
                         " LEFT JOIN kadry.dbo.prc_dane pd on pd.id = p1.prc_dane_id" +
                         " LEFT JOIN KD.Pracownicy ps on ps.id = pd.kdstruct )t2 " +
                         "ON t1.manager_id = t2.id_parent " +
-                        "where t2.managerId is null";
+                        "where t2.managerId is null and t1.manager_id = @managerId)";
 
                     // Throws NullReferenceException when synchronizationTemplates is null. An
                     // empty string means no template, so the manager sees the unfiltered
@@ -246,6 +249,7 @@ namespace ePracownik_out.Data
                 {
                     command.Parameters.AddWithValue("templateName", synchronizationTemplates);
                 }
+                command.Parameters.AddWithValue("managerId", managerId);
                 sqlCon.Open();
                 using (SqlDataReader reader = command.ExecuteReader())
                 {
@@ -276,12 +280,13 @@ namespace ePracownik_out.Data
             {
                 string getEmployeesSql = "SELECT e.id, CONCAT(e.[imie], ' ', e.[nazwisko]) AS name, e.[imie] AS firstName, e.[nazwisko] AS lastName,"
                     + " e.id_erp_grupy, ISNULL(e.nazwa, '') as erpGroupName, CAST(e.data_od AS DATE) AS startDate, CAST(e.data_do AS DATE) AS endDate,"
-                    + " e.guid, m.id as id_erp_manager, d.id as id_erp_deputy FROM [KD].EMPLOYEES_GROUP_AM e"
+                    + " e.guid, ISNULL(m.id, 0) as id_erp_manager, ISNULL(d.id, 0) as id_erp_deputy FROM [KD].EMPLOYEES_GROUP_AM e"
                     + " left JOIN KD.SUPERVISORS_AM m on e.id_erp_grupy = m.grupa AND CAST(m.data_od AS DATE) <= CAST(getdate() AS DATE)"
                     + " AND (m.data_do IS NULL OR m.data_do >= CAST(getdate() AS DATE))"
                     + " left JOIN KD.SUBSTITUTES_AM d on e.id_erp_grupy = d.grupa AND CAST(d.data_od AS DATE) <= CAST(getdate() AS DATE)"
                     + " AND (d.data_do IS NULL OR d.data_do >= CAST(getdate() AS DATE)) WHERE (e.status = 'T' OR e.weryfikacja = 0) ";
 
+                int managerId = 0;
                 if (roles.Contains("HRManager"))//HRManager ma dostęp do wszystkich kategorii podległości
                 {
                     getEmployeesSql = getEmployeesSql.Insert(getEmployeesSql.Length, " order by e.nazwisko, e.imie, e.nazwa");
@@ -289,10 +294,13 @@ namespace ePracownik_out.Data
 
                 else if (roles.Contains("Manager"))
                 {
+                    // Like Employee, the Manager passes his own employee id as the last role entry.
+                    managerId = Int32.Parse(roles.Last());
                     string managerSql = " and e.id in "
                     + "(select m.id from [KD].EMPLOYEES_GROUP_AM m "
                     + "left join [KD].SUBSTITUTES_AM d on CAST(getdate() as date) >= d.data_od and (CAST(getdate() as date) <= d.data_do or d.data_do is null) and m.id_erp_grupy = d.grupa "
-                    + "LEFT JOIN [KD].SUPERVISORS_AM s on CAST(getdate() as date) >= s.data_od and (CAST(getdate() as date) <= s.data_do or s.data_do is null) and m.id_erp_grupy = s.grupa)";
+                    + "LEFT JOIN [KD].SUPERVISORS_AM s on CAST(getdate() as date) >= s.data_od and (CAST(getdate() as date) <= s.data_do or s.data_do is null) and m.id_erp_grupy = s.grupa"
+                    + " where s.id = @managerId or d.id = @managerId)";
                     // Throws NullReferenceException when synchronizationTemplates is null. An
                     // empty string leaves out the template filter.
                     if (synchronizationTemplates.Length <= 0)
@@ -331,6 +339,7 @@ namespace ePracownik_out.Data
                 {
                     command.Parameters.AddWithValue("templateName", synchronizationTemplates);
                 }
+                command.Parameters.AddWithValue("managerId", managerId);
                 sqlCon.Open();
                 using (SqlDataReader reader = command.ExecuteReader())
                 {

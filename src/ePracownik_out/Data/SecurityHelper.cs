@@ -10,7 +10,7 @@ namespace ePracownik_out.Data
 {
     public class SecurityHelper
     {
-        private readonly string key = "YOUR_SECURITY_KEY";
+        private readonly string key = WebConfigurationManager.AppSettings["SecurityKey"];
 
         private const string licenceKey = "CHANGEME";
         public readonly bool licenceValidationEnabled = Convert.ToBoolean(WebConfigurationManager.AppSettings["LicenceValidationEnabled"]);
@@ -32,7 +32,7 @@ namespace ePracownik_out.Data
         /// <returns></returns>
         public bool IsAuthorized(string key)
         {
-            return this.key == key;
+            return !string.IsNullOrEmpty(this.key) && this.key == key;
         }
 
         public LicenseXml DecryptAndDeserialize()
