@@ -65,8 +65,14 @@ namespace ePracownik.Tests
         [Fact]
         public void HR_values_of_an_unknown_employee_are_not_saved()
         {
-            var data = new[] { new { EmployeeId = 99, ComponentName = "imię", ParentComponentName = "", Value = "X", Start = "2026-01-01", Finish = "2026-12-31" } };
-            Assert.Empty((JArray)Api.Ok("POST", "Export/R2PHRComponentsValuesAPI", Body(new { HRDataCollection = data })));
+            var data = new[]
+            {
+                new { EmployeeId = 99, ComponentName = "imię", ParentComponentName = "", Value = "X", Start = "2026-01-01", Finish = "2026-12-31" },
+                new { EmployeeId = 99, ComponentName = "ulica", ParentComponentName = "Adres zamieszkania", Value = "Leśna", Start = "2026-01-01", Finish = "2026-12-31" },
+                new { EmployeeId = 3, ComponentName = "ulica", ParentComponentName = "Adres zamieszkania", Value = "Leśna", Start = "2026-01-01", Finish = "2026-12-31" },
+            };
+            // Nieznany pracownik elementu zgrupowanego pomija tylko swoją grupę.
+            Assert.Equal(new[] { 3 }, Api.Ok("POST", "Export/R2PHRComponentsValuesAPI", Body(new { HRDataCollection = data })).Select(d => (int)d["EmployeeId"]));
         }
 
         [Fact]
@@ -89,19 +95,21 @@ namespace ePracownik.Tests
             var deleted = Api.Ok("DELETE", "Export/DeleteR2PHREventsAPI", Body(new { HREventCollection = new[] { new { EmployeeId = 2, Guid = (Guid)saved[0]["Guid"] }, new { EmployeeId = 2, Guid = Guid.NewGuid() } } }));
             Assert.Equal(new[] { true, false }, deleted.Select(e => (bool)e["Status"]));
             Assert.Single(Api.Ok("POST", "Import/R2PHREventsInstances", Body(new { StartDate = "2026-07-01" })));
+            Assert.Equal(401, Api.Send("POST", "Import/R2PHREventsInstances", Body(new { StartDate = "2026-07-01", R2PlatnikPassword = "zle" })).Status);
         }
 
         [Fact]
         public void Payroll_values_of_a_month()
         {
             var values = (JArray)Api.Ok("POST", "Import/R2PPayrollValues", Body(new { StartDate = "2024-01-01", FinishDate = "2024-01-31" }));
-            Assert.Equal(15, values.Count);
+            Assert.Equal(16, values.Count);
+            Assert.Equal(2, values.Count(v => (int)v["EmployeeId"] == 3 && (double)v["PayrollComponentValue"] == 300.0));
             Assert.Contains(values, v => (int)v["EmployeeId"] == 1 && (int)v["PayrollComponentId"] == 100001 && (double)v["PayrollComponentValue"] == 7500.0);
             Assert.Empty((JArray)Api.Ok("POST", "Import/R2PPayrollValues", Body(new { StartDate = "2023-01-01", FinishDate = "2023-01-31" })));
         }
 
         [Fact]
-        public void Work_days_written_to_a_new_card_and_an_unknown_employee_refused()
+        public void Work_days_written_to_a_new_card_and_an_unknown_employee_skipped()
         {
             var hours = new object[]
             {
@@ -111,8 +119,9 @@ namespace ePracownik.Tests
             var result = Api.Ok("POST", "Export/R2PWorkTimeAPI", Body(new { WorkTimeCollection = new[] { new { ForeignId = 1, Hours = hours } } }));
             Assert.Equal(200, (int)result["Item2"]);
             Assert.Equal(3, result["Item1"][0]["Statuses"].Count(s => (bool)s["Status"]));
-            var unknown = Api.Send("POST", "Export/WorkDays", Body(new { WorkTimeCollection = new[] { new { ForeignId = 99, Hours = hours } } }));
-            Assert.Equal(404, unknown.Status);
+            // Nieznany pracownik nie przerywa zapisu pozostałych i nie dostaje statusów.
+            var both = Api.Ok("POST", "Export/WorkDays", Body(new { WorkTimeCollection = new[] { new { ForeignId = 99, Hours = hours }, new { ForeignId = 2, Hours = hours } } }));
+            Assert.Equal(new[] { "2:3", "99:0" }, both.Select(r => $"{r["ForeignId"]}:{r["Statuses"].Count(s => (bool)s["Status"])}"));
         }
 
         [Fact]

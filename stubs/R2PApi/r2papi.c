@@ -447,7 +447,7 @@ u8 TableDisableMasterDetail(int id, int v) { H *h; clr(); if (!(h = geth(id))) r
 /* VARIANT as Mono passes [MarshalAs(UnmanagedType.Struct)] object: 24 bytes by value. */
 typedef struct { uint16_t vt, r1, r2, r3; union { int32_t l; int16_t b; int64_t ll; double d; u16 *s; void *p[2]; } u; } VARIANT;
 
-int TableLocate(int id, const u16 *wk, VARIANT v, int ref) {
+u8 TableLocate(int id, const u16 *wk, VARIANT v, int ref) {
     H *h; char *keys = 0, *vals = 0, *kp1, *vp1, *ks, *vs; int n = 0, ok = 0;
     sqlite3_stmt *st = 0; sqlite3_str *x; (void)ref;
     clr();

@@ -15,8 +15,7 @@ namespace ePracownik_out.Data
         /// <summary>
         /// Writes HR field values to R2 for grouped elements such as addresses, bank accounts and
         /// contracts, then for single personnel fields. It returns the records that were posted,
-        /// each with Status set to true. Null means the connection could not be opened, or an
-        /// employee table open failed in the grouped phase.
+        /// each with Status set to true. Null means the connection could not be opened.
         /// </summary>
         public List<HRData> SaveHRDataCollection(UpdateR2PlatnikHRDataModel connectionParams)
         {
@@ -77,7 +76,8 @@ namespace ePracownik_out.Data
                                 CustomLogging.TracingLevel.ERROR,
                                 ex);
                             // If the element table cannot be opened, processing stops with only
-                            // what was saved so far. The connections are not closed on this path.
+                            // what was saved so far.
+                            R2PAPICommon.CloseConnections(connectionParams.R2PlatnikUser);
                             return updatedData;
                         }
 
@@ -113,10 +113,10 @@ namespace ePracownik_out.Data
                                 CustomLogging.LogMessage(
                                     CustomLogging.TracingLevel.ERROR,
                                     lastError.ToString());
-                                // Returning null here throws away every record already posted in
-                                // earlier groups and elements. The open connections are also not
-                                // closed on this path.
-                                return null;
+                                // Processing stops with the records already posted in earlier
+                                // groups and elements.
+                                R2PAPICommon.CloseConnections(connectionParams.R2PlatnikUser);
+                                return updatedData;
                             }
                              
 
@@ -130,10 +130,8 @@ namespace ePracownik_out.Data
                                 CustomLogging.LogMessage(
                                     CustomLogging.TracingLevel.ERROR,
                                     lastError.ToString());
-                                // break, not continue: a missing employee stops all remaining
-                                // groups of this element. Processing then moves on to the next
-                                // element name.
-                                break;
+                                // A missing employee skips only his own group of this element.
+                                continue;
                             }
 
                             if (rodzajElementuZgrupowanego == R2HRComponentsHelper.RodzajElementuZgrupowanego.UmowaOPrace || rodzajElementuZgrupowanego == R2HRComponentsHelper.RodzajElementuZgrupowanego.UmowaZlecenia || rodzajElementuZgrupowanego == R2HRComponentsHelper.RodzajElementuZgrupowanego.UmowaODzielo)
@@ -346,7 +344,8 @@ namespace ePracownik_out.Data
                             CustomLogging.TracingLevel.ERROR,
                             lastError.ToString());
                         // An open failure stops the remaining ungrouped items and returns partial
-                        // results without closing the connections.
+                        // results.
+                        R2PAPICommon.CloseConnections(connectionParams.R2PlatnikUser);
                         return updatedData;
                     }
 
@@ -487,6 +486,7 @@ namespace ePracownik_out.Data
                     CustomLogging.LogMessage(
                         CustomLogging.TracingLevel.ERROR,
                         lastError.ToString());
+                    R2PAPICommon.CloseConnections(connectionParams.R2PlatnikUser);
                     return null;
                 }
 
@@ -500,6 +500,7 @@ namespace ePracownik_out.Data
                     CustomLogging.LogMessage(
                         CustomLogging.TracingLevel.ERROR,
                         lastError.ToString());
+                    R2PAPICommon.CloseConnections(connectionParams.R2PlatnikUser);
                     return null;
                 }
 
@@ -560,6 +561,7 @@ namespace ePracownik_out.Data
                             {
                                 R2PAPI.GetLastError(lastError);
                                 item.Error = lastError.ToString();
+                                R2PAPI.TableCancel(leaveTable);
                                 continue;
                             }
 
@@ -602,6 +604,7 @@ namespace ePracownik_out.Data
                             {
                                 R2PAPI.GetLastError(lastError);
                                 item.Error = lastError.ToString();
+                                R2PAPI.TableCancel(absencesTable);
                                 continue;
                             }
 
@@ -685,6 +688,7 @@ namespace ePracownik_out.Data
                     CustomLogging.LogMessage(
                         CustomLogging.TracingLevel.ERROR,
                         lastError.ToString());
+                    R2PAPICommon.CloseConnections(connectionParams.R2PlatnikUser);
                     return null;
                 }
 
@@ -698,6 +702,7 @@ namespace ePracownik_out.Data
                     CustomLogging.LogMessage(
                         CustomLogging.TracingLevel.ERROR,
                         lastError.ToString());
+                    R2PAPICommon.CloseConnections(connectionParams.R2PlatnikUser);
                     return null;
                 }
 
@@ -754,15 +759,15 @@ namespace ePracownik_out.Data
 
 
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
-
+                        item.Status = false;
                         CustomLogging.LogMessage(
                         CustomLogging.TracingLevel.ERROR,
                         "Błąd: DeleteHREventsCollection (1)");
                         CustomLogging.LogMessage(
                             CustomLogging.TracingLevel.ERROR,
-                            lastError.ToString());
+                            ex);
                     }
                 }
 
@@ -867,8 +872,8 @@ namespace ePracownik_out.Data
         /// <summary>
         /// Imports monthly schedules into the work card. The HTTP status reports the whole call:
         /// Unauthorized when no connection could be made, BadRequest when a table failed to open,
-        /// NotFound when an employee is missing, and InternalServerError on an exception. Per-day
-        /// results are listed per employee.
+        /// and InternalServerError on an exception. Per-day results are listed per employee; a
+        /// missing employee has none.
         /// </summary>
         public (List<WorkTimeImportResult>, System.Net.HttpStatusCode) SaveWorkTime(R2PUpdateWorkTimeModel connectionParams)
         {
@@ -893,6 +898,7 @@ namespace ePracownik_out.Data
                     CustomLogging.LogMessage(
                         CustomLogging.TracingLevel.ERROR,
                         lastError.ToString());
+                    R2PAPICommon.CloseConnections(connectionParams.R2PlatnikUser);
                     return (null, System.Net.HttpStatusCode.BadRequest);
                 }
 
@@ -906,6 +912,7 @@ namespace ePracownik_out.Data
                     CustomLogging.LogMessage(
                         CustomLogging.TracingLevel.ERROR,
                         lastError.ToString());
+                    R2PAPICommon.CloseConnections(connectionParams.R2PlatnikUser);
                     return (null, System.Net.HttpStatusCode.BadRequest);
                 }
 
@@ -984,10 +991,10 @@ namespace ePracownik_out.Data
                             CustomLogging.LogMessage(
                                 CustomLogging.TracingLevel.ERROR,
                                 lastError.ToString());
-                            // One unknown employee aborts the whole import with null. Results
-                            // built for earlier employees are lost, and the connections are not
-                            // closed.
-                            return (null, System.Net.HttpStatusCode.NotFound);
+                            // An unknown employee's days are skipped and get no statuses; the
+                            // next month of the same employee is located again.
+                            currentEmployeeId = 0;
+                            continue;
                         }
                     }
 
@@ -1069,6 +1076,10 @@ namespace ePracownik_out.Data
                                 CustomLogging.LogMessage(
                                     CustomLogging.TracingLevel.ERROR,
                                     lastError.ToString());
+                                // The day's card edit is still posted, and the day reports failure.
+                                R2PAPI.TablePost(workTimeTable);
+                                daySchedule.Status = false;
+                                workTimeImportResult.Statuses.Add(daySchedule);
                                 continue;
                             }
 

@@ -285,17 +285,17 @@ namespace ePracownik_out.R2Platnik
         /// The groups from here on list only the "used" attributes, in hours and in days.
         /// </summary>
         public static (string, List<int>, RodzajElementuZgrupowanego, bool) BilansUrlopBezplatny => BuildElementKadrowyZgrupowany
-            ("Bilans - Urlop bezpłatny", RodzajElementuZgrupowanego.BilansNieobecnoscPlatnaSilaWyzsza, false, "wykorzystano godziny", "wykorzystano dni");
+            ("Bilans - Urlop bezpłatny", RodzajElementuZgrupowanego.BilansUrlopBezplatny, false, "wykorzystano godziny", "wykorzystano dni");
         public static (string, List<int>, RodzajElementuZgrupowanego, bool) BilansUrlopWychowawczy => BuildElementKadrowyZgrupowany
-            ("Bilans - Urlop wychowawczy", RodzajElementuZgrupowanego.BilansNieobecnoscPlatnaSilaWyzsza, false, "wykorzystano godziny", "wykorzystano dni");
+            ("Bilans - Urlop wychowawczy", RodzajElementuZgrupowanego.BilansUrlopWychowawczy, false, "wykorzystano godziny", "wykorzystano dni");
          public static (string, List<int>, RodzajElementuZgrupowanego, bool) BilansUrlopOpiekunczy => BuildElementKadrowyZgrupowany
-            ("Bilans - Urlop opiekuńczy", RodzajElementuZgrupowanego.BilansNieobecnoscPlatnaSilaWyzsza, false, "wykorzystano godziny", "wykorzystano dni");
+            ("Bilans - Urlop opiekuńczy", RodzajElementuZgrupowanego.BilansUrlopOpiekunczy, false, "wykorzystano godziny", "wykorzystano dni");
         public static (string, List<int>, RodzajElementuZgrupowanego, bool) BilansSluzbaWojskowa => BuildElementKadrowyZgrupowany
-            ("Bilans - Służba wojskowa", RodzajElementuZgrupowanego.BilansNieobecnoscPlatnaSilaWyzsza, false, "wykorzystano godziny", "wykorzystano dni");
+            ("Bilans - Służba wojskowa", RodzajElementuZgrupowanego.BilansSluzbaWojskowa, false, "wykorzystano godziny", "wykorzystano dni");
         public static (string, List<int>, RodzajElementuZgrupowanego, bool) BilansNieobecnoscUsprawiedliwiona => BuildElementKadrowyZgrupowany
-            ("Bilans - Nieobecność usprawiedliwiona", RodzajElementuZgrupowanego.BilansNieobecnoscPlatnaSilaWyzsza, false, "wykorzystano godziny", "wykorzystano dni");
+            ("Bilans - Nieobecność usprawiedliwiona", RodzajElementuZgrupowanego.BilansNieobecnoscUsprawiedliwiona, false, "wykorzystano godziny", "wykorzystano dni");
         public static (string, List<int>, RodzajElementuZgrupowanego, bool) BilansNieobecnoscNieusprawiedliwiona => BuildElementKadrowyZgrupowany
-            ("Bilans - Nieobecność nieusprawiedliwiona", RodzajElementuZgrupowanego.BilansNieobecnoscPlatnaSilaWyzsza, false, "wykorzystano godziny", "wykorzystano dni");
+            ("Bilans - Nieobecność nieusprawiedliwiona", RodzajElementuZgrupowanego.BilansNieobecnoscNieusprawiedliwiona, false, "wykorzystano godziny", "wykorzystano dni");
         /// <summary>
         /// Metoda zwraca definicję słownika dla przekazanego kodu (nazwy) parametru elementu kadrowego lub atrybutu elementu kadrowego.
         /// </summary>
@@ -333,7 +333,7 @@ namespace ePracownik_out.R2Platnik
                             { 9, "podlaskie" },
                             { 10, "pomorskie" },
                             { 11, "śląskie" },
-                            { 12, "śiętokrzyskie" },
+                            { 12, "świętokrzyskie" },
                             { 13, "warmińsko-mazurskie" },
                             { 14, "wielkopolskie" },
                             { 15, "zachodniopomorskie" }
@@ -351,7 +351,7 @@ namespace ePracownik_out.R2Platnik
                         Elements = new Dictionary<int, string>()
                         {
                             { 0, "kobieta" },
-                            { 1, "kmężczyzna" }
+                            { 1, "mężczyzna" }
                         },
                         Bin = false,
                         Query = ""

@@ -102,6 +102,7 @@ namespace ePracownik_out.R2Platnik
         /// Several keys are passed as one ';'-joined string, since an object[] does not marshal.
         /// </summary>
         [DllImport(path, EntryPoint = "TableLocate", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool TableLocate(Int32 Handle, string KeyFields, [MarshalAs(UnmanagedType.Struct)] object KeyValues, bool Ref = false);
 
         [DllImport(path, EntryPoint = "TableRecNo")]
@@ -161,7 +162,7 @@ namespace ePracownik_out.R2Platnik
 
         [DllImport(path, CharSet = CharSet.Unicode, EntryPoint = "GetTableFieldName")]
         [return: MarshalAs(UnmanagedType.I1)]
-        public static extern bool GetTableFieldName(Int32 Handle, string DisplName, string Value);
+        public static extern bool GetTableFieldName(Int32 Handle, string DisplName, StringBuilder Value);
 
         [DllImport(path, CharSet = CharSet.Unicode, EntryPoint = "OpenQuery")]
         public static extern int OpenQuery(string Sql, bool Bin = false);
@@ -293,7 +294,7 @@ namespace ePracownik_out.R2Platnik
         public static extern void GetDaneXConnectionString(StringBuilder Value);
 
         [DllImport(path, CharSet = CharSet.Unicode, EntryPoint = "GetSQLDateFormat")]
-        public static extern void GetSQLDateFormat(string Value);
+        public static extern void GetSQLDateFormat(StringBuilder Value);
 
         [DllImport(path, CharSet = CharSet.Unicode, EntryPoint = "GetUserIniString")]
         public static extern void GetUserIniString(string Section, string Ident, string DefaultValue, StringBuilder Value);
@@ -322,6 +323,7 @@ namespace ePracownik_out.R2Platnik
         /// TimeOut is in milliseconds, so the default waits 5000 ms, or 5 seconds.
         /// </summary>
         [DllImport(path, EntryPoint = "WaitForJob")]
+        [return: MarshalAs(UnmanagedType.I1)]
         public static extern bool WaitForJob(Int32 Handle, Int32 TimeOut = 5000);
 
         [DllImport(path, CharSet = CharSet.Unicode, EntryPoint = "SavePrintJobToFile")]

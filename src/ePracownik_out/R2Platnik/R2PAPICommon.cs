@@ -47,11 +47,11 @@ namespace ePracownik_out.R2Platnik
             R2PAPI.TableFirst(tableFirms);
             if (string.IsNullOrEmpty(nip))
             {
-                // This failure path logs nothing, unlike the others. The error text is fetched but
-                // not written out.
                 if (!R2PAPI.ConnectDaneX(R2PAPI.GetTableFieldAsInteger(tableFirms, "X_I")))
                 {
                     R2PAPI.GetLastError(SB);
+                    LogMessage(TracingLevel.ERROR, "Błąd: R2PAPICommon.OpenConnections [R2PAPI.ConnectDaneX]");
+                    LogMessage(TracingLevel.ERROR, SB.ToString());
                     R2PAPI.LogoffUser(R2PlatnikUser);
                     R2PAPI.CloseAllTables();
                     return null;
