@@ -614,7 +614,7 @@ namespace ePracownik_out.Data
             List<HRComponent2EmployeeModel> model = new List<HRComponent2EmployeeModel>();
             List<HRComponentValues> result = new List<HRComponentValues>();
             IMxKdDaneKadrowe kadrowe = prac.DaneKadrowe;
-            DateTime? checkendDate = null;
+            DateTime? checkedEndDate = null;
 
             if (element.Typ != MxKdTypElementu.MxKdAtrybutKadrowyZgrupowany)
             {
@@ -639,15 +639,14 @@ namespace ePracownik_out.Data
 
                             var wartKadr = kadrowe.get_WartoscKadrowa(0, vi, j);
 
-                            checkendDate = wartKadr.DataObowiazywaniaDo;
+                            checkedEndDate = wartKadr.DataObowiazywaniaDo;
                             // An open-ended value that is followed by another value is reported as
                             // ending the day before the next one starts. For example, a next value
                             // starting on the 10th gives a finish on the 9th.
                             if (wartKadr.DataObowiazywaniaDo == new DateTime(9998, 12, 31) && kadrowe.get_LiczbaWartosci(0, vi) > (j + 1))
                             {
-                                var WartKadr2 = kadrowe.get_WartoscKadrowa(0, vi, j + 1);
-                                var SetDate = WartKadr2.DataObowiazywaniaOd;
-                                checkendDate = SetDate.AddDays(-1);
+                                var nextWartKadr = kadrowe.get_WartoscKadrowa(0, vi, j + 1);
+                                checkedEndDate = nextWartKadr.DataObowiazywaniaOd.AddDays(-1);
                             }
 
                             if (wartKadr.TypWartosci == MxKdTypWartosciKadrowej.MxKdWartoscZgrupowana)
@@ -664,7 +663,7 @@ namespace ePracownik_out.Data
                                         DataIndex = vi.ToString(),
                                         ValueIndex = j.ToString(),
                                         Startdate = p.DataObowiazywaniaOd,
-                                        FinishDate = checkendDate
+                                        FinishDate = checkedEndDate
 
                                     });
                                 }
@@ -681,7 +680,7 @@ namespace ePracownik_out.Data
                                     DataIndex = vi.ToString(),
                                     ValueIndex = j.ToString(),
                                     Startdate = k.DataObowiazywaniaOd,
-                                    FinishDate = checkendDate
+                                    FinishDate = checkedEndDate
                                 });
                             }
                             else if (wartKadr.TypWartosci == MxKdTypWartosciKadrowej.MxKdWartoscSlownikowa)
@@ -696,7 +695,7 @@ namespace ePracownik_out.Data
                                     DataIndex = vi.ToString(),
                                     ValueIndex = j.ToString(),
                                     Startdate = p.DataObowiazywaniaOd,
-                                    FinishDate = checkendDate
+                                    FinishDate = checkedEndDate
                                 });
                             }
 
@@ -710,12 +709,11 @@ namespace ePracownik_out.Data
                     for (int j = 0; j < kadrowe.get_LiczbaWartosci(0, 0); j++)
                     {
                         var wartKadr = kadrowe.get_WartoscKadrowa(0, 0, j);
-                        checkendDate = wartKadr.DataObowiazywaniaDo;
+                        checkedEndDate = wartKadr.DataObowiazywaniaDo;
                         if (wartKadr.DataObowiazywaniaDo == new DateTime(9998, 12, 31) && kadrowe.get_LiczbaWartosci(0, 0) > (j + 1))
                         {
-                            var WartKadr2 = kadrowe.get_WartoscKadrowa(0, 0, j + 1);
-                            var SetDate = WartKadr2.DataObowiazywaniaOd;
-                            checkendDate = SetDate.AddDays(-1);
+                            var nextWartKadr = kadrowe.get_WartoscKadrowa(0, 0, j + 1);
+                            checkedEndDate = nextWartKadr.DataObowiazywaniaOd.AddDays(-1);
                         }
 
                         if (wartKadr.TypWartosci == MxKdTypWartosciKadrowej.MxKdWartoscZgrupowana)
@@ -737,7 +735,7 @@ namespace ePracownik_out.Data
                                         DataIndex = "0",
                                         ValueIndex = "0",
                                         Startdate = p.DataObowiazywaniaOd,
-                                        FinishDate = checkendDate
+                                        FinishDate = checkedEndDate
                                     });
                                 }
                             }
@@ -757,7 +755,7 @@ namespace ePracownik_out.Data
                                     DataIndex = "0",
                                     ValueIndex = "0",
                                     Startdate = k.DataObowiazywaniaOd,
-                                    FinishDate = checkendDate
+                                    FinishDate = checkedEndDate
                                 });
                             }
                         }
@@ -775,7 +773,7 @@ namespace ePracownik_out.Data
                                     DataIndex = "0",
                                     ValueIndex = "0",
                                     Startdate = p.DataObowiazywaniaOd,
-                                    FinishDate = checkendDate
+                                    FinishDate = checkedEndDate
                                 });
                             }
                         }
@@ -840,7 +838,7 @@ namespace ePracownik_out.Data
                         // Records are sorted by EmployeeId, so all values of one employee are
                         // written into one row before it is saved.
                         List<HRData> data = hrDataCollection.Where(c => c.ParentComponentName == elemName).OrderBy(e => e.EmployeeId).ToList();
-                        int epracownikId = 0;
+                        int prevEmployeeId = 0;
                         int currRecord = 0;
                         foreach (HRData hr in data)
                         {
@@ -857,9 +855,9 @@ namespace ePracownik_out.Data
                                 {
                                     // Both '.' and ',' become the culture separator. For example,
                                     // "12.5" becomes "12,5" under a culture that uses a comma.
-                                    string coorectedValue = hr.Value.Replace(".", decimalSeparator).Replace(",", decimalSeparator);
-                                    CustomLogging.LogMessage(CustomLogging.TracingLevel.DEBUG, $"(3) hr.Value with correct decimal separator: {coorectedValue}");
-                                    hr.Value = coorectedValue;
+                                    string correctedValue = hr.Value.Replace(".", decimalSeparator).Replace(",", decimalSeparator);
+                                    CustomLogging.LogMessage(CustomLogging.TracingLevel.DEBUG, $"(3) hr.Value with correct decimal separator: {correctedValue}");
+                                    hr.Value = correctedValue;
                                 }
 
                                 goodDate = false;
@@ -879,8 +877,8 @@ namespace ePracownik_out.Data
                                     hr.Finish = new DateTime(9998, 12, 31);
                                 }
                                 hr.Status = false;
-                                employeeErr = $"Current employeeId: {hr.EmployeeId} , before employeeId: {epracownikId}";
-                                if (hr.EmployeeId != epracownikId)
+                                employeeErr = $"Current employeeId: {hr.EmployeeId} , before employeeId: {prevEmployeeId}";
+                                if (hr.EmployeeId != prevEmployeeId)
                                 {
 
 
@@ -891,7 +889,7 @@ namespace ePracownik_out.Data
                                     {
                                         kadrowe.ZapiszZmiany();
                                         //ustawienie statusu na true
-                                        foreach (var d in data.Where(c => c.EmployeeId == epracownikId && c.ParentComponentName == hr.ParentComponentName))
+                                        foreach (var d in data.Where(c => c.EmployeeId == prevEmployeeId && c.ParentComponentName == hr.ParentComponentName))
                                         {
                                             d.Status = true;
                                         }
@@ -1027,7 +1025,7 @@ namespace ePracownik_out.Data
                                     }
                                 }
 
-                                epracownikId = hr.EmployeeId;
+                                prevEmployeeId = hr.EmployeeId;
 
                                 // The last record has no following employee change, so its
                                 // employee is saved here.
@@ -1037,7 +1035,7 @@ namespace ePracownik_out.Data
                                     {
                                         kadrowe.ZapiszZmiany();
                                         //ustawienie statusu na true
-                                        foreach (var d in data.Where(c => c.EmployeeId == epracownikId && c.ParentComponentName == hr.ParentComponentName))
+                                        foreach (var d in data.Where(c => c.EmployeeId == prevEmployeeId && c.ParentComponentName == hr.ParentComponentName))
                                         {
                                             d.Status = true;
                                         }
@@ -1067,7 +1065,7 @@ namespace ePracownik_out.Data
                     foreach (var elemName in single)
                     {
                         List<HRData> data = hrDataCollection.Where(c => c.ComponentName == elemName && c.ParentComponentName == "").OrderBy(e => e.EmployeeId).ToList();
-                        int epracownikId = 0;
+                        int prevEmployeeId = 0;
                         int currRecord = 0;
                         foreach (HRData hr in data)
                         {
@@ -1079,9 +1077,9 @@ namespace ePracownik_out.Data
                                 bool needParseValue = elements[0].TypParametru == MxKdTypParametruElementu.MxKdParametrElementuUlamek || elements[0].TypParametru == MxKdTypParametruElementu.MxKdParametrElementuPusty;
                                 if (needParseValue)
                                 {
-                                    string coorectedValue = hr.Value.Replace(".", decimalSeparator).Replace(",", decimalSeparator);
-                                    CustomLogging.LogMessage(CustomLogging.TracingLevel.DEBUG, $"(4) hr.Value with correct decimal separator: {coorectedValue}");
-                                    hr.Value = coorectedValue;
+                                    string correctedValue = hr.Value.Replace(".", decimalSeparator).Replace(",", decimalSeparator);
+                                    CustomLogging.LogMessage(CustomLogging.TracingLevel.DEBUG, $"(4) hr.Value with correct decimal separator: {correctedValue}");
+                                    hr.Value = correctedValue;
                                 }
 
                                 goodDate = false;
@@ -1103,12 +1101,12 @@ namespace ePracownik_out.Data
                                 
                                 // Same per-employee batching as the grouped loop, using wart
                                 // instead of wzgr.
-                                if (hr.EmployeeId != epracownikId)
+                                if (hr.EmployeeId != prevEmployeeId)
                                 {
                                     if (wart != null)
                                     {
                                         kadrowe.ZapiszZmiany();
-                                        foreach (var d in data.Where(c => c.EmployeeId == epracownikId && c.ParentComponentName == "" && c.ComponentName == elemName))
+                                        foreach (var d in data.Where(c => c.EmployeeId == prevEmployeeId && c.ParentComponentName == "" && c.ComponentName == elemName))
                                         {
                                             d.Status = true;
                                         }
@@ -1216,14 +1214,14 @@ namespace ePracownik_out.Data
                                     wart.Wartosc = hr.Value;
                                 }
 
-                                epracownikId = hr.EmployeeId;
+                                prevEmployeeId = hr.EmployeeId;
 
                                 if (currRecord + 1 == data.Count)
                                 {
                                     if (wart != null)
                                     {
                                         kadrowe.ZapiszZmiany();
-                                        foreach (var d in data.Where(c => c.EmployeeId == epracownikId && c.ParentComponentName == "" && c.ComponentName == elemName))
+                                        foreach (var d in data.Where(c => c.EmployeeId == prevEmployeeId && c.ParentComponentName == "" && c.ComponentName == elemName))
                                         {
                                             d.Status = true;
                                         }
@@ -1320,9 +1318,9 @@ namespace ePracownik_out.Data
                                 bool needParseValue = elements[0].TypParametru == MxKdTypParametruElementu.MxKdParametrElementuUlamek || elements[0].TypParametru == MxKdTypParametruElementu.MxKdParametrElementuPusty;
                                 if (needParseValue)
                                 {
-                                    string coorectedValue = hr.Value.Replace(".", decimalSeparator).Replace(",", decimalSeparator);
-                                    CustomLogging.LogMessage(CustomLogging.TracingLevel.DEBUG, $"(1) hr.Value with correct decimal separator: {coorectedValue}");
-                                    hr.Value = coorectedValue;
+                                    string correctedValue = hr.Value.Replace(".", decimalSeparator).Replace(",", decimalSeparator);
+                                    CustomLogging.LogMessage(CustomLogging.TracingLevel.DEBUG, $"(1) hr.Value with correct decimal separator: {correctedValue}");
+                                    hr.Value = correctedValue;
                                 }
 
                                 // A new EPracownikId saves the row built so far and opens a new
@@ -1459,7 +1457,7 @@ namespace ePracownik_out.Data
                     foreach (var elemName in single)
                     {
                         List<HRData> data = hrDataCollection.Where(c => c.ComponentName == elemName && c.ParentComponentName == "").OrderBy(e => e.EmployeeId).ToList();
-                        int epracownikId = 0;
+                        int prevEmployeeId = 0;
                         int currRecord = 0;
                         foreach (HRData hr in data)
                         {
@@ -1469,9 +1467,9 @@ namespace ePracownik_out.Data
                             bool needParseValue = elements[0].TypParametru == MxKdTypParametruElementu.MxKdParametrElementuUlamek || elements[0].TypParametru == MxKdTypParametruElementu.MxKdParametrElementuPusty;
                             if (needParseValue)
                             {
-                                string coorectedValue = hr.Value.Replace(".", decimalSeparator).Replace(",", decimalSeparator);
-                                CustomLogging.LogMessage(CustomLogging.TracingLevel.DEBUG, $"(2) hr.Value with correct decimal separator: {coorectedValue}");
-                                hr.Value = coorectedValue;
+                                string correctedValue = hr.Value.Replace(".", decimalSeparator).Replace(",", decimalSeparator);
+                                CustomLogging.LogMessage(CustomLogging.TracingLevel.DEBUG, $"(2) hr.Value with correct decimal separator: {correctedValue}");
+                                hr.Value = correctedValue;
                             }
 
                             goodDate = false;
@@ -1492,12 +1490,12 @@ namespace ePracownik_out.Data
                             }
                             // Unlike the grouped loop, the employee is reloaded for every record,
                             // and each record replaces the first value inside its own date range.
-                            if (hr.EmployeeId != epracownikId)
+                            if (hr.EmployeeId != prevEmployeeId)
                             {
                                 if (wart != null)
                                 {
                                     kadrowe.ZapiszZmiany();
-                                    foreach (var d in data.Where(c => c.EmployeeId == epracownikId && c.ParentComponentName == "" && c.ComponentName == elemName))
+                                    foreach (var d in data.Where(c => c.EmployeeId == prevEmployeeId && c.ParentComponentName == "" && c.ComponentName == elemName))
                                     {
                                         d.Status = true;
                                     }
@@ -1585,22 +1583,20 @@ namespace ePracownik_out.Data
                             }
                             else
                             {
-                                // A save right after each plain value is kept on purpose. The
-                                // existing comment records that errors appeared without it.
                                 wart.Wartosc = hr.Value;
                                 //Brak pustego zapisz spowodowywał błedy
                                 kadrowe.ZapiszZmiany();
                                 
                             }
 
-                            epracownikId = hr.EmployeeId;
+                            prevEmployeeId = hr.EmployeeId;
 
                             if (wart != null)
                             {
                                 if (currRecord + 1 == data.Count)
                                 {
                                     kadrowe.ZapiszZmiany();
-                                    foreach (var d in data.Where(c => c.EmployeeId == epracownikId && c.ParentComponentName == "" && c.ComponentName == elemName))
+                                    foreach (var d in data.Where(c => c.EmployeeId == prevEmployeeId && c.ParentComponentName == "" && c.ComponentName == elemName))
                                     {
                                         d.Status = true;
                                     }
@@ -1636,14 +1632,14 @@ namespace ePracownik_out.Data
             IElement element = null;
             IDict dict1;
 
-            bool operationSucceded = false;
+            bool operationSucceeded = false;
 
             result.Check(FDicts.GetDict(new CIdentifier(dictionaryId, Guid.Empty), out dict1));
             IIdentifier iden = dict1.Id;
 
             if (!(bool)result.Check(FElements.NewElement(iden, out element)))
             {
-                operationSucceded = false;
+                operationSucceeded = false;
             }
             element.Id = new CIdentifier(new Guid());
 
@@ -1653,9 +1649,9 @@ namespace ePracownik_out.Data
 
             if ((bool)result.Check(FElements.SaveElement(element)))
             {
-                operationSucceded = true;
+                operationSucceeded = true;
             }
-            return operationSucceded;
+            return operationSucceeded;
         }
 
         #endregion
@@ -1687,69 +1683,69 @@ namespace ePracownik_out.Data
                 // keeps the last failure.
                 int numTrials = 5;
 
-                foreach (var if7 in HREventCollection)
+                foreach (var item in HREventCollection)
                 {
                     int trial = 0;
                     bool correct = false;
 
                     while (trial < numTrials && !correct)
                     {
-                        if7.Error = "";
+                        item.Error = "";
                         try
                         {
-                            using (var KDGenericClass = new KDFAppCOMObjectScope(new TimeSpan(0, 5, 0)))
+                            using (var kdFAppObjectScope = new KDFAppCOMObjectScope(new TimeSpan(0, 5, 0)))
                             {
                                 correct = true;
                                 MxKdPracownik prac = null;
                                 MxKdDefinicjaZdarzenia defZdarzenia = null;
                                 MxKdZdarzenie zdarzenie = null;
 
-                                MxKdPracownicy pracownicy = KDGenericClass.KDApp.WybranaFirma.Pracownicy;
-                                MxKdDefinicjeZdarzen defZd = KDGenericClass.KDFirm.DefinicjeZdarzen;
+                                MxKdPracownicy pracownicy = kdFAppObjectScope.KDApp.WybranaFirma.Pracownicy;
+                                MxKdDefinicjeZdarzen defZd = kdFAppObjectScope.KDFirm.DefinicjeZdarzen;
 
-                                if7.Status = false;
+                                item.Status = false;
 
-                                pracownicy.UstawWarunki($"IdPracownika={if7.EmployeeId}");
+                                pracownicy.UstawWarunki($"IdPracownika={item.EmployeeId}");
                                 prac = pracownicy[0];
 
                                 // The event definition is looked up by name, with single quotes
                                 // doubled.
-                                defZd.UstawWarunki("Nazwa = '" + if7.EventName?.Replace("'", "''") + "'");
+                                defZd.UstawWarunki("Nazwa = '" + item.EventName?.Replace("'", "''") + "'");
                                 defZdarzenia = defZd[0];
 
                                 // EventType 0 creates a day-based event. EventType 1 creates an
                                 // hour-based one whose start and end times are then set
                                 // explicitly.
-                                if (if7.EventType == 0)
+                                if (item.EventType == 0)
                                 {
                                     // Start and Finish arrive as Unix time in milliseconds and are
                                     // converted to server local time.
-                                    zdarzenie = prac.Zdarzenia[defZdarzenia, DateTimeOffset.FromUnixTimeMilliseconds(if7.Start).LocalDateTime, DateTimeOffset.FromUnixTimeMilliseconds(if7.Finish).LocalDateTime, 0];
-                                    if7.Guid = zdarzenie.Guid;
+                                    zdarzenie = prac.Zdarzenia[defZdarzenia, DateTimeOffset.FromUnixTimeMilliseconds(item.Start).LocalDateTime, DateTimeOffset.FromUnixTimeMilliseconds(item.Finish).LocalDateTime, 0];
+                                    item.Guid = zdarzenie.Guid;
                                     // Status is true only when the created event has a non-empty
                                     // GUID.
-                                    if (if7.Guid != Guid.Empty)
+                                    if (item.Guid != Guid.Empty)
                                     {
-                                        if7.Status = true;
+                                        item.Status = true;
                                     }
                                 }
 
-                                if (if7.EventType == 1)
+                                if (item.EventType == 1)
                                 {
-                                    zdarzenie = prac.Zdarzenia.get_NoweZdarzenieGodz(defZdarzenia, DateTimeOffset.FromUnixTimeMilliseconds(if7.Start).LocalDateTime, DateTimeOffset.FromUnixTimeMilliseconds(if7.Finish).LocalDateTime, 0);
-                                    zdarzenie.CzasOd = DateTimeOffset.FromUnixTimeMilliseconds(if7.Start).LocalDateTime;
-                                    zdarzenie.CzasDo = DateTimeOffset.FromUnixTimeMilliseconds(if7.Finish).LocalDateTime;
-                                    if7.Guid = zdarzenie.Guid;
-                                    if (if7.Guid != Guid.Empty)
+                                    zdarzenie = prac.Zdarzenia.get_NoweZdarzenieGodz(defZdarzenia, DateTimeOffset.FromUnixTimeMilliseconds(item.Start).LocalDateTime, DateTimeOffset.FromUnixTimeMilliseconds(item.Finish).LocalDateTime, 0);
+                                    zdarzenie.CzasOd = DateTimeOffset.FromUnixTimeMilliseconds(item.Start).LocalDateTime;
+                                    zdarzenie.CzasDo = DateTimeOffset.FromUnixTimeMilliseconds(item.Finish).LocalDateTime;
+                                    item.Guid = zdarzenie.Guid;
+                                    if (item.Guid != Guid.Empty)
                                     {
-                                        if7.Status = true;
+                                        item.Status = true;
                                     }
                                 }
                             }
                         }
                         catch (Exception e)
                         {
-                            if7.Error = e.Message + Environment.NewLine + e.StackTrace;
+                            item.Error = e.Message + Environment.NewLine + e.StackTrace;
                             trial += 1;
                         }
                     }
@@ -1788,30 +1784,30 @@ namespace ePracownik_out.Data
                 {
                     throw new Exception("Błąd: Firma nie została otwarta.");
                 }
-                using (var KDGenericClass = new KDFAppCOMObjectScope(new TimeSpan(0, 5, 0)))
+                using (var kdFAppObjectScope = new KDFAppCOMObjectScope(new TimeSpan(0, 5, 0)))
                 {
                     MxKdPracownik prac = null;
                     MxKdZdarzenia pracEvents = null;
 
-                    MxKdPracownicy pracownicy = KDGenericClass.KDApp.WybranaFirma.Pracownicy;
-                    MxKdDefinicjeZdarzen defZd = KDGenericClass.KDFirm.DefinicjeZdarzen;
+                    MxKdPracownicy pracownicy = kdFAppObjectScope.KDApp.WybranaFirma.Pracownicy;
+                    MxKdDefinicjeZdarzen defZd = kdFAppObjectScope.KDFirm.DefinicjeZdarzen;
 
-                    foreach (var if7 in HREventCollection)
+                    foreach (var item in HREventCollection)
                     {
-                        if7.Status = false;
-                        pracownicy.UstawWarunki($"IdPracownika={if7.EmployeeId}");
+                        item.Status = false;
+                        pracownicy.UstawWarunki($"IdPracownika={item.EmployeeId}");
                         prac = pracownicy[0];
                         pracEvents = prac.Zdarzenia;
                         // The portal sends the event GUID. It is translated to the internal event
                         // id, and the period is widened so an event of any date can be matched.
-                        pracEvents.UstawWarunki($"IdZdarzenia=" + GetEventId(connectionstring, if7.Guid));
+                        pracEvents.UstawWarunki($"IdZdarzenia=" + GetEventId(connectionstring, item.Guid));
                         pracEvents.UstawOkres(new DateTime(1800, 01, 01), new DateTime(2199, 12, 31));
 
                         if (pracEvents.LiczbaZdarzen > 0)
                         {
                             object par = 0;
                             pracEvents.UsunZdarzenie(ref par);
-                            if7.Status = true;
+                            item.Status = true;
                         }
                     }
                 }
@@ -2205,13 +2201,13 @@ namespace ePracownik_out.Data
                     throw new Exception("Błąd: Firma nie została otwarta.");
                 }
 
-                using (var KDGenericClass = new KDFAppCOMObjectScope(new TimeSpan(0, 5, 0)))
+                using (var kdFAppObjectScope = new KDFAppCOMObjectScope(new TimeSpan(0, 5, 0)))
                 {
                     MxKdPracownik prac = null;
                     IMxKdDaneKadrowe kadrowe = null;
                     IMxKdWartoscKadrowaZgrupowana wartZgr = null;
 
-                    MxKdPracownicy pracownicy = KDGenericClass.KDApp.WybranaFirma.Pracownicy;
+                    MxKdPracownicy pracownicy = kdFAppObjectScope.KDApp.WybranaFirma.Pracownicy;
 
                     foreach (var s in settlements)
                     {
@@ -2268,21 +2264,21 @@ namespace ePracownik_out.Data
                 Dictionary<int, int> ucpEmployeeDictionary = new Dictionary<int, int>();
                 List<HRData> HRDataCollection = new List<HRData>();
 
-                using (var KDGenericClass = new KDFAppCOMObjectScope(new TimeSpan(0, 5, 0)))
+                using (var kdFAppObjectScope = new KDFAppCOMObjectScope(new TimeSpan(0, 5, 0)))
                 {
                     foreach (var s in settlements)
                     {
                         //Data dla kwoty
-                        HRData hrStart = new HRData();
-                        hrStart.ParentComponentName = "Obiekty UCP";
-                        hrStart.OperationType = 1;
-                        hrStart.DataIndex = 0;
-                        hrStart.EmployeeId = s.EmployeeId;
-                        hrStart.Start = s.SettlementDate;
-                        hrStart.Finish = s.SettlementDate;
-                        hrStart.Value = s.TotalPayment.ToString();
-                        hrStart.Status = false;
-                        HRDataCollection.Add(hrStart);
+                        HRData hrAmount = new HRData();
+                        hrAmount.ParentComponentName = "Obiekty UCP";
+                        hrAmount.OperationType = 1;
+                        hrAmount.DataIndex = 0;
+                        hrAmount.EmployeeId = s.EmployeeId;
+                        hrAmount.Start = s.SettlementDate;
+                        hrAmount.Finish = s.SettlementDate;
+                        hrAmount.Value = s.TotalPayment.ToString();
+                        hrAmount.Status = false;
+                        HRDataCollection.Add(hrAmount);
 
                         //Data dla daty UCP
                         HRData hrSetDate = new HRData();
@@ -2343,7 +2339,7 @@ namespace ePracownik_out.Data
                             // to the Backup folder.
                             string filePath = SaveUcpSettlementXML(s, kipConnectionString, out backupFolder);
                             //Importuję plik XML
-                            KDGenericClass.KDApp.WybranaFirma.ImportDanychKadrowychZPliku(filePath, true);
+                            kdFAppObjectScope.KDApp.WybranaFirma.ImportDanychKadrowychZPliku(filePath, true);
                             //Ustawiam odpowiednie dane 
                             s.SettlementIdErp = GetLastSettlementId(s.EmployeeId, s.SettlementDate, kipConnectionString);
                             File.Move(filePath, $@"{backupFolder}\{Path.GetFileName(filePath)}");
@@ -2596,20 +2592,20 @@ namespace ePracownik_out.Data
 
             // Files go under the application root in UCP, with a Backup subfolder.
             // HttpContext.Current requires that this runs inside a web request.
-            string backupPath = HttpContext.Current.Server.MapPath("~");
-            string uCPPath = backupPath + @"UCP";
+            string rootPath = HttpContext.Current.Server.MapPath("~");
+            string ucpPath = rootPath + @"UCP";
 
             // Backup is created only together with UCP.
-            if (!Directory.Exists(uCPPath))
+            if (!Directory.Exists(ucpPath))
             {
-                Directory.CreateDirectory(uCPPath);
-                Directory.CreateDirectory(uCPPath + @"\Backup");
+                Directory.CreateDirectory(ucpPath);
+                Directory.CreateDirectory(ucpPath + @"\Backup");
             }
 
-            backupFolder = uCPPath + @"\Backup";
+            backupFolder = ucpPath + @"\Backup";
 
             // The file name has one-millisecond resolution, so files of one request do not collide in Backup.
-            string filePath = uCPPath + @"\" + "UCP_rozliczenia_" + DateTime.Now.ToString("yyyyMMdd_HHmmssfff") + ".xml";
+            string filePath = ucpPath + @"\" + "UCP_rozliczenia_" + DateTime.Now.ToString("yyyyMMdd_HHmmssfff") + ".xml";
 
             xmlDoc.Save(filePath);
 
@@ -2649,7 +2645,7 @@ namespace ePracownik_out.Data
                             p.Error = "";
                             try
                             {
-                                using (var KDGenericClass = new KDFAppCOMObjectScope(new TimeSpan(0, 5, 0)))
+                                using (var kdFAppObjectScope = new KDFAppCOMObjectScope(new TimeSpan(0, 5, 0)))
                                 {
                                     correct = true;
                                     MxKdPracownik prac = null;
@@ -2657,13 +2653,13 @@ namespace ePracownik_out.Data
                                     MxKdDzien day = null;
                                     MxKdWzorceCzasu wct = null;
 
-                                    MxKdPracownicy pracownicy = KDGenericClass.KDApp.WybranaFirma.Pracownicy;
+                                    MxKdPracownicy pracownicy = kdFAppObjectScope.KDApp.WybranaFirma.Pracownicy;
                                     pracownicy.UstawWarunki($"IdPracownika={p.EmployeeId}");
                                     prac = pracownicy[0];
 
                                     day = prac.Kalendarz[p.PatternStartDate];
                                     hp = day.HarmonogramPracy;
-                                    wct = KDGenericClass.KDApp.WybranaFirma.WzorceCzasu;
+                                    wct = kdFAppObjectScope.KDApp.WybranaFirma.WzorceCzasu;
                                     wct.UstawWarunki($"IdWzorcaCzasu={p.PatternId}");
 
                                     if (wct.LiczbaWzorcow > 0)
@@ -2696,7 +2692,7 @@ namespace ePracownik_out.Data
                             dp.Error = "";
                             try
                             {
-                                using (var KDGenericClass = new KDFAppCOMObjectScope(new TimeSpan(0, 5, 0)))
+                                using (var kdFAppObjectScope = new KDFAppCOMObjectScope(new TimeSpan(0, 5, 0)))
                                 {
                                     correct = true;
                                     MxKdPracownik prac = null;
@@ -2704,13 +2700,13 @@ namespace ePracownik_out.Data
                                     MxKdDzien day = null;
                                     MxKdWzorceCzasu wct = null;
 
-                                    MxKdPracownicy pracownicy = KDGenericClass.KDApp.WybranaFirma.Pracownicy;
+                                    MxKdPracownicy pracownicy = kdFAppObjectScope.KDApp.WybranaFirma.Pracownicy;
                                     pracownicy.UstawWarunki($"IdPracownika={dp.EmployeeId}");
                                     prac = pracownicy[0];
 
                                     day = prac.Kalendarz[dp.PatternStartDate];
                                     hp = day.HarmonogramPracy;
-                                    wct = KDGenericClass.KDApp.WybranaFirma.WzorceCzasu;
+                                    wct = kdFAppObjectScope.KDApp.WybranaFirma.WzorceCzasu;
                                     wct.UstawWarunki($"IdWzorcaCzasu={dp.PatternId}");
 
                                     if (wct.LiczbaWzorcow > 0)
@@ -2751,7 +2747,7 @@ namespace ePracownik_out.Data
                                 hp.Error = "";
                                 try
                                 {
-                                    using (var KDGenericClass = new KDFAppCOMObjectScope(new TimeSpan(0, 5, 0)))
+                                    using (var kdFAppObjectScope = new KDFAppCOMObjectScope(new TimeSpan(0, 5, 0)))
                                     {
                                         correct = true;
                                         MxKdPracownik prac = null;
@@ -2760,7 +2756,7 @@ namespace ePracownik_out.Data
                                         MxKdRodzajeCzasuPracy rct = null;
                                         MxKdWzorceCzasu wct = null;
 
-                                        MxKdPracownicy pracownicy = KDGenericClass.KDApp.WybranaFirma.Pracownicy;
+                                        MxKdPracownicy pracownicy = kdFAppObjectScope.KDApp.WybranaFirma.Pracownicy;
                                         pracownicy.UstawWarunki($"IdPracownika={hp.EmployeeId}");
                                         prac = pracownicy[0];
                                         day = prac.Kalendarz[hp.Day];
@@ -2771,7 +2767,7 @@ namespace ePracownik_out.Data
                                         // day is then reloaded so hours can be added.
                                         if (!day.JestRoboczy)
                                         {
-                                            wct = KDGenericClass.KDApp.WybranaFirma.WzorceCzasu;
+                                            wct = kdFAppObjectScope.KDApp.WybranaFirma.WzorceCzasu;
                                             wct.UstawWarunki("Nazwa = 'Dzień roboczy 8 godz.'");
                                             day.UsatwWzorzecDznia(wct[0], day.PriorytetInicjalizacji + 1);
                                             hpPrac.ZapiszZmiany();
@@ -2789,8 +2785,8 @@ namespace ePracownik_out.Data
                                             first = false;
                                         }
 
-                                        rct = KDGenericClass.KDApp.WybranaFirma.RodzajeCzasuPracy;
-                                        rct.UstawWarunki($"Nazwa='{Convert.ToString(hp.WorkTimeType)?.Replace("'", "''")}'");
+                                        rct = kdFAppObjectScope.KDApp.WybranaFirma.RodzajeCzasuPracy;
+                                        rct.UstawWarunki($"Nazwa='{hp.WorkTimeType?.Replace("'", "''")}'");
 
                                         // A finish on another calendar day than the start is
                                         // recorded as running into the next day.
