@@ -28,7 +28,7 @@ namespace ePracownik_out.Data
 
             try
             {
-                int tabElementHandle;
+                int employeeTable;
                 bool connectionOpened = R2PAPICommon.OpenConnections(connectionParams.R2PlatnikUser, connectionParams.R2PlatnikPassword, connectionParams.R2PlatnikConfigPath, connectionParams.Nip) ?? false;
 
                 if (!connectionOpened)
@@ -101,9 +101,9 @@ namespace ePracownik_out.Data
                             // The employee table is opened filtered to this one employee. The
                             // located record then serves as the master row for the element table
                             // opened above, which is why TableLocate follows at once.
-                            tabElementHandle = R2PAPI.OpenTableEx("PRACOWNICY", false, $"[X_I]={grouping.Key}");
+                            employeeTable = R2PAPI.OpenTableEx("PRACOWNICY", false, $"[X_I]={grouping.Key}");
 
-                            if (tabElementHandle == 0)
+                            if (employeeTable == 0)
                             {
                                 R2PAPI.GetLastError(lastError);
                                 CustomLogging.LogMessage(
@@ -120,7 +120,7 @@ namespace ePracownik_out.Data
                             }
                              
 
-                            if (!R2PAPI.TableLocate(tabElementHandle, "X_I", grouping.Key, false))
+                            if (!R2PAPI.TableLocate(employeeTable, "X_I", grouping.Key, false))
                             {
                                 R2PAPI.GetLastError(lastError);
                                 CustomLogging.LogMessage(
@@ -229,8 +229,8 @@ namespace ePracownik_out.Data
                             if (rodzajElementuZgrupowanego == R2HRComponentsHelper.RodzajElementuZgrupowanego.UmowaOPrace || rodzajElementuZgrupowanego == R2HRComponentsHelper.RodzajElementuZgrupowanego.UmowaZlecenia || rodzajElementuZgrupowanego == R2HRComponentsHelper.RodzajElementuZgrupowanego.UmowaODzielo)
                             {
 
-                                R2PAPI.SetTableFieldAsDate(elementHandle, "OkresOd", Convert.ToDateTime(start));
-                                R2PAPI.SetTableFieldAsDate(elementHandle, "OkresDo", Convert.ToDateTime(finish));
+                                R2PAPI.SetTableFieldAsDate(elementHandle, "OkresOd", start);
+                                R2PAPI.SetTableFieldAsDate(elementHandle, "OkresDo", finish);
                             }
 
 
@@ -332,9 +332,9 @@ namespace ePracownik_out.Data
                 foreach (var element in unGroupedHRDataCollection)
                 {
 
-                    tabElementHandle = R2PAPI.OpenTableEx("PRACOWNICY", false, $"[X_I]={element.EmployeeId}");
+                    employeeTable = R2PAPI.OpenTableEx("PRACOWNICY", false, $"[X_I]={element.EmployeeId}");
 
-                    if (tabElementHandle == 0)
+                    if (employeeTable == 0)
                     {
                         R2PAPI.GetLastError(lastError);
                         CustomLogging.LogMessage(
@@ -349,7 +349,7 @@ namespace ePracownik_out.Data
                         return updatedData;
                     }
 
-                    if (!R2PAPI.TableLocate(tabElementHandle, "X_I", element.EmployeeId, false))
+                    if (!R2PAPI.TableLocate(employeeTable, "X_I", element.EmployeeId, false))
                     {
                         R2PAPI.GetLastError(lastError);
                         CustomLogging.LogMessage(
@@ -490,8 +490,8 @@ namespace ePracownik_out.Data
                     return null;
                 }
 
-                var employeeDeputyTable = R2PAPI.OpenTable("AKTUALNE ZATRUDNIENIE", false);
-                if (employeeDeputyTable == 0)
+                var currentEmploymentTable = R2PAPI.OpenTable("AKTUALNE ZATRUDNIENIE", false);
+                if (currentEmploymentTable == 0)
                 {
                     R2PAPI.GetLastError(lastError);
                     CustomLogging.LogMessage(
@@ -852,9 +852,9 @@ namespace ePracownik_out.Data
             }
         }
 
-        private string GetApiPrefix(string nazwaELementuZgrupowanego)
+        private string GetApiPrefix(string nazwaElementuZgrupowanego)
         {
-            switch (nazwaELementuZgrupowanego)
+            switch (nazwaElementuZgrupowanego)
             {
                 case "Adres zameldowania":
                     return "M";
@@ -917,7 +917,7 @@ namespace ePracownik_out.Data
                 }
 
 
-                var employeeExactTable = R2PAPI.OpenTable("AKTUALNE ZATRUDNIENIE", false);
+                var currentEmploymentTable = R2PAPI.OpenTable("AKTUALNE ZATRUDNIENIE", false);
                 var workingHoursWriting = true;
 
                 var patternForNormalDay = R2HRComponentsHelper.WorkTimeDayPatternsForNominalnWorkTime.FirstOrDefault(x => x.Value.Item1 == "Dzień pracy").Key;
@@ -1008,7 +1008,7 @@ namespace ePracownik_out.Data
                         R2PAPI.TableInsert(workTimeTable);
                         R2PAPI.SetTableFieldAsInteger(workTimeTable, "ROK", year);
                         R2PAPI.SetTableFieldAsInteger(workTimeTable, "MIESIAC", month);
-                        R2PAPI.GetTableFieldAsString(employeeExactTable, "Kalendarz", lastError);
+                        R2PAPI.GetTableFieldAsString(currentEmploymentTable, "Kalendarz", lastError);
                         R2PAPI.GetCalendarForKartaPracy(lastError.ToString(), year, month);
                         R2PAPI.TablePost(workTimeTable);
                     }
