@@ -257,8 +257,8 @@ namespace ePracownik_out.Data
             {
                 // The two flags are exclusive, because payrollType holds a single value, so only
                 // one of the blocks below runs.
-                var payrollClass = WebAPIConfig.settings != null && WebAPIConfig.settings.payrollType == Settings.PayrollType.Symfonia_Classes ? true : false;
-                var payrollLogic = WebAPIConfig.settings != null && WebAPIConfig.settings.payrollType == Settings.PayrollType.Symfonia_Logic ? true : false;
+                var payrollClass = WebAPIConfig.settings != null && WebAPIConfig.settings.payrollType == Settings.PayrollType.Symfonia_Classes;
+                var payrollLogic = WebAPIConfig.settings != null && WebAPIConfig.settings.payrollType == Settings.PayrollType.Symfonia_Logic;
 
                 List<PayrollValueModel> payrollValues = new List<PayrollValueModel>();
                 using (SqlConnection productionConnection = new SqlConnection(kipConnectionString))
@@ -752,7 +752,7 @@ namespace ePracownik_out.Data
                             idERPDeputyManager = 0,
                             employeeLogin = login,
                             birthDate = new DateTime(),
-                            archiveStatus = CzyIstniejeAktywnaUmowa(x_i, DateTime.Today) & isShared == true ? false : true,
+                            archiveStatus = !(CzyIstniejeAktywnaUmowa(x_i, DateTime.Today) & isShared),
                             roles = new List<string>(),
                             employeeLoginAD = "",
                             pesel = "",
@@ -840,8 +840,7 @@ namespace ePracownik_out.Data
                 // composite id is already present is skipped, so no group appears twice.
                 foreach (var item in structures)
                 {
-                    var x = groups.Any(g => g.foreignIdComposite == item.foreignIdComposite);
-                    if (!x)
+                    if (!groups.Any(g => g.foreignIdComposite == item.foreignIdComposite))
                     {
                         groups.Add(item);
                     }

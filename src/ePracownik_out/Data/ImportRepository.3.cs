@@ -155,11 +155,7 @@ namespace ePracownik_out.Data
             List<HREventInstance> r2pAbsences = await GetR2PHRAbsenceInstances(connectionParams);
             if (r2pEvents == null || r2pAbsences == null)
                 return null;
-            IEnumerable<HREventInstance> r2peventInstances = r2pAbsences;
-            var eventsInstances = r2pEvents.Concat(r2peventInstances);
-
-
-            return eventsInstances.ToList();
+            return r2pEvents.Concat(r2pAbsences).ToList();
         }
         /// <summary>
         /// Builds one group per DRZEWO row and links each to its parent through the composite keys
@@ -208,14 +204,14 @@ namespace ePracownik_out.Data
                     int idParBranOrNum = R2PAPI.GetTableFieldAsInteger(queryId, "ODDZIAL_ID");
                     int idParDptOrNum = R2PAPI.GetTableFieldAsInteger(queryId, "DZIAL_ID");
                     int idParTeamOrNum = R2PAPI.GetTableFieldAsInteger(queryId, "ZESPOL_ID");
-                    int compidParBran = 0;
+                    int idUnit = 0;
                     int calcIdParBranOrNum = 0;
                     // Example: ID 7 with ZESPOL 4 sets unit to 7, and the name is then looked up
                     // by 7.
                     if (idParTeamOrNum > 0)
                     {
-                        compidParBran = idDptOrg;
-                        calcIdParBranOrNum = compidParBran;
+                        idUnit = idDptOrg;
+                        calcIdParBranOrNum = idUnit;
                     }
                     // Example: ID 7, ODDZIAL 3, DZIAL 5, ZESPOL 0 becomes branch 3, department 5,
                     // team 7.
@@ -240,17 +236,17 @@ namespace ePracownik_out.Data
                     }
                     // The parent key must be built from the same four values as the child key so
                     // the two match. It drops only the lowest level that is filled.
-                    string parId = CreateParentCompositeIdentifier(idParBranOrNum, idParDptOrNum, idParTeamOrNum, compidParBran).ToString();
+                    string parId = CreateParentCompositeIdentifier(idParBranOrNum, idParDptOrNum, idParTeamOrNum, idUnit).ToString();
 
                     // The name is looked up by the row's own ID in DZIAL. When no match is found
                     // the group still gets added, named "<Brak>".
-                    if (deptDirectory.TryGetValue(calcIdParBranOrNum, out string strBuilder2))
+                    if (deptDirectory.TryGetValue(calcIdParBranOrNum, out string deptName))
                     {
                         organizationalStructureList.Add(new GroupModel
                         {
                             foreignId = calcIdParBranOrNum,
-                            importName = strBuilder2,
-                            foreignIdComposite = CreateCompositeIdentifier(idParBranOrNum, idParDptOrNum, idParTeamOrNum, compidParBran).ToString(),
+                            importName = deptName,
+                            foreignIdComposite = CreateCompositeIdentifier(idParBranOrNum, idParDptOrNum, idParTeamOrNum, idUnit).ToString(),
                             parentForeignIdComposite = parId == "0" ? null : parId,
                             users = new List<UserToGroupModel>()
                         });
@@ -261,7 +257,7 @@ namespace ePracownik_out.Data
                         {
                             foreignId = calcIdParBranOrNum,
                             importName = "<Brak>",
-                            foreignIdComposite = CreateCompositeIdentifier(idParBranOrNum, idParDptOrNum, idParTeamOrNum, compidParBran).ToString(),
+                            foreignIdComposite = CreateCompositeIdentifier(idParBranOrNum, idParDptOrNum, idParTeamOrNum, idUnit).ToString(),
                             parentForeignIdComposite = parId == "0" ? null : parId,
                             users = new List<UserToGroupModel>()
                         });
@@ -330,10 +326,10 @@ namespace ePracownik_out.Data
                     {
                         // When the list definition is not found, PeriodName stays empty instead of
                         // failing.
-                        string periodId = "";
+                        string periodName = "";
                         if (deflistPeriodDirectory.TryGetValue(R2PAPI.GetTableFieldAsInteger(queryId, "idDefinicjiListy"), out string value))
                         {
-                            periodId = value;
+                            periodName = value;
                         }
 
                         payrollValuesList.Add(new PayrollValueModel
@@ -344,7 +340,7 @@ namespace ePracownik_out.Data
                             zusPeriodDate = R2PAPI.GetTableFieldAsDate(queryId, "okresZus"),
                             PayrollComponentId = R2PAPI.GetTableFieldAsInteger(queryId, "idSkladnika"),
                             PayrollComponentValue = R2PAPI.GetTableFieldAsFloat(queryId, "wartosc"),
-                            PeriodName = periodId
+                            PeriodName = periodName
                         });
                         R2PAPI.TableNext(queryId);
                     }
@@ -463,7 +459,7 @@ namespace ePracownik_out.Data
             R2PAPI.QueryClose(queryId);
             return result;
         }
-        private bool CzyIstniejeUmowaOrganowsStanowiacych(int idPracownika, DateTime data)
+        private bool CzyIstniejeUmowaOrganowStanowiacych(int idPracownika, DateTime data)
         {
             bool result = false;
             string query = $@"SET DATEFORMAT ymd;
@@ -551,7 +547,7 @@ namespace ePracownik_out.Data
 
             if (CzyIstniejeUmowaWspolpracy(idPracownika, data)) return true;
 
-            if (CzyIstniejeUmowaOrganowsStanowiacych(idPracownika, data)) return true;
+            if (CzyIstniejeUmowaOrganowStanowiacych(idPracownika, data)) return true;
 
             if (CzyIstniejeUmowaStypendium(idPracownika, data)) return true;
 

@@ -130,7 +130,7 @@ namespace ePracownik_out.Data
 
                 using SqlConnection connection = new SqlConnection(kipConnectionString);
                 // Orders with these status numbers or with no number are left out.
-                var sql = $@"SET DATEFORMAT ymd;SELECT [id] ,[numerFK] as number
+                var sql = @"SET DATEFORMAT ymd;SELECT [id] ,[numerFK] as number
                         FROM [HM].[LEZlecenia_Zlecenie] where numerStatusu NOT IN (1,14,15,16,17) AND numerFK is not null";
 
                 // Each date bound is added only when given, and both bounds include the limit. The

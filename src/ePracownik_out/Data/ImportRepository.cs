@@ -87,8 +87,8 @@ namespace ePracownik_out.Data
 
             using (SqlConnection sqlCon = new SqlConnection(kipConnectionString))
             {
-                string organizationalStructureSql = "SELECT distinct d.id, ISNULL(d.nazwa , '') as nazwa, ISNULL(d.skrot , '') as skrot FROM KD.DEPARTMENTS d";
-                SqlCommand command = new SqlCommand(organizationalStructureSql, sqlCon);
+                string departmentsSql = "SELECT distinct d.id, ISNULL(d.nazwa , '') as nazwa, ISNULL(d.skrot , '') as skrot FROM KD.DEPARTMENTS d";
+                SqlCommand command = new SqlCommand(departmentsSql, sqlCon);
                 command.CommandTimeout = 120;
                 sqlCon.Open();
                 using (SqlDataReader reader = command.ExecuteReader())
@@ -666,7 +666,7 @@ namespace ePracownik_out.Data
             using (SqlConnection sqlCon = new SqlConnection(kipConnectionString))
             {
                 string sql = @"SELECT [id],[zdarzenie],[kalendarz],[data_poc],[data_kon],[Guid],[czas_poc],[czas_kon]
-                    FROM [KD].[INST_ZDARZEN] WHERE ukryte IS NULL AND [data_poc] >= @StartDate "+ where + "";
+                    FROM [KD].[INST_ZDARZEN] WHERE ukryte IS NULL AND [data_poc] >= @StartDate "+ where;
                 SqlCommand command = new SqlCommand(sql, sqlCon);
                 command.CommandTimeout = 120;
                 command.Parameters.AddWithValue("StartDate", startDate);
@@ -761,7 +761,6 @@ namespace ePracownik_out.Data
             List<WorkTimeForEmployee> workingDays = new List<WorkTimeForEmployee>();
             while (date <= endDate)
             {
-                WorkTimeForEmployee worktimeForEmployee = new WorkTimeForEmployee();
                 DateTime? startTime = null,
                     finishTime = null;
                 // GetWorkTimeInHours leaves both out values null on a day with no schedule,
