@@ -248,7 +248,7 @@ namespace mxKD
 	public interface IMxKdWartoscKadrowa
 	{
 		/// <summary>
-		/// Both validity dates can be written; the shown code does not make the start date come
+		/// Both validity dates can be written; nothing makes the start date come
 		/// before the end date.
 		/// </summary>
 		[System.Runtime.InteropServices.DispIdAttribute(1)]

@@ -118,7 +118,7 @@ namespace Swashbuckle.Application
             foreach (var p in api.ParameterDescriptions)
             {
                 var type = p.ParameterDescriptor?.ParameterType ?? typeof(string);
-                var complex = _resolver.ResolveContract(type) is JsonObjectContract contract ? contract : null;
+                var complex = _resolver.ResolveContract(type) as JsonObjectContract;
                 var description = Text(member?.Elements("param").FirstOrDefault(e => (string)e.Attribute("name") == p.Name));
                 if (p.Source == ApiParameterSource.FromBody || (p.Source == ApiParameterSource.Unknown && complex != null))
                 {

@@ -128,7 +128,7 @@ namespace ePracownik_out.Data
                 {
                     if (tableReader.Read())
                     {
-                        structureExists = tableReader.GetInt32(0) == 1 ? true : false;
+                        structureExists = tableReader.GetInt32(0) == 1;
                     }
                 }
             }

@@ -535,8 +535,7 @@ namespace ePracownik_out.R2Platnik
             byte[] b = value.ToByteArray();
             // Only the first 4 bytes are read. For a Guid not made by Int2Guid, the other 12 bytes
             // are ignored, so different Guids can map to the same int.
-            int bint = BitConverter.ToInt32(b, 0);
-            return bint;
+            return BitConverter.ToInt32(b, 0);
         }
     }
 }
