@@ -105,7 +105,7 @@ namespace ePracownik_out.Data
         /// Returns active calendar ids from KD.INST_SCH_CZAS rows whose czas_utw is greater than
         /// lastTimestamp; DISTINCT keeps each id once.
         /// </summary>
-        public static List<int> GetUsersFromLastChangedPatterInstances(long lastTimestamp, string kipConnectionString)
+        public static List<int> GetUsersFromLastChangedPatternInstances(long lastTimestamp, string kipConnectionString)
         {
             List<int> results = new List<int>();
             List<int> activeEmployees = GetActiveEmployees(kipConnectionString);

@@ -920,9 +920,9 @@ namespace ePracownik_out.Data
                 var currentEmploymentTable = R2PAPI.OpenTable("AKTUALNE ZATRUDNIENIE", false);
                 var workingHoursWriting = true;
 
-                var patternForNormalDay = R2HRComponentsHelper.WorkTimeDayPatternsForNominalnWorkTime.FirstOrDefault(x => x.Value.Item1 == "Dzień pracy").Key;
-                var patternForDayOff = R2HRComponentsHelper.WorkTimeDayPatternsForNominalnWorkTime.FirstOrDefault(x => x.Value.Item1 == "Dzień wolny").Key;
-                var patternForHoliday = R2HRComponentsHelper.WorkTimeDayPatternsForNominalnWorkTime.FirstOrDefault(x => x.Value.Item1 == "Święto").Key;
+                var patternForNormalDay = R2HRComponentsHelper.WorkTimeDayPatternsForNominalWorkTime.FirstOrDefault(x => x.Value.Item1 == "Dzień pracy").Key;
+                var patternForDayOff = R2HRComponentsHelper.WorkTimeDayPatternsForNominalWorkTime.FirstOrDefault(x => x.Value.Item1 == "Dzień wolny").Key;
+                var patternForHoliday = R2HRComponentsHelper.WorkTimeDayPatternsForNominalWorkTime.FirstOrDefault(x => x.Value.Item1 == "Święto").Key;
 
                 // Clock-in and clock-out hours are written only when both the ECP and RemoteRCP
                 // parameters are set. Otherwise only the day pattern and length are stored.

@@ -34,7 +34,7 @@ namespace ePracownik_out.Data
             {
                 // czas_utw w KD.INST_SCH_CZAS to liczba yyyyMMddHHmmss (czas lokalny zapisu)
                 long timestamp = GetTimestamp(lastSynchronizationTime.Value);
-                List<int> changed = CommonRepository.GetUsersFromLastChangedPatterInstances(timestamp, kipConnectionString);
+                List<int> changed = CommonRepository.GetUsersFromLastChangedPatternInstances(timestamp, kipConnectionString);
                 changed.AddRange(GetEmployeesFromChangedSharedCalendars(kipConnectionString, timestamp, employees));
                 employees = employees.Intersect(changed).ToList();
             }
@@ -305,7 +305,7 @@ namespace ePracownik_out.Data
                 }
                 R2PAPI.TableDisableMasterDetail(employeeTable, false);
 
-                int holiday = R2HRComponentsHelper.WorkTimeDayPatternsForNominalnWorkTime.FirstOrDefault(x => x.Value.Item1 == "Święto").Key;
+                int holiday = R2HRComponentsHelper.WorkTimeDayPatternsForNominalWorkTime.FirstOrDefault(x => x.Value.Item1 == "Święto").Key;
                 int workHoursTable = R2PAPI.OpenTable("HARMONOGRAM CZASU PRACY", false);
                 List<R2PWorkTime> result = new List<R2PWorkTime>();
                 foreach (int employeeId in employees)
@@ -396,7 +396,7 @@ namespace ePracownik_out.Data
             return (new WorkTimeDefinitionModel
             {
                 LastSynchronizationTime = DateTime.Now,
-                DayPatterns = R2HRComponentsHelper.WorkTimeDayPatternsForNominalnWorkTime.OrderBy(p => p.Key)
+                DayPatterns = R2HRComponentsHelper.WorkTimeDayPatternsForNominalWorkTime.OrderBy(p => p.Key)
                     .Select(p => new WorkTimeDayPatternDefinition { Id = p.Key, Name = p.Value.Item1, IsWorkingDay = p.Value.Item2, Color = p.Value.Item3 }).ToList(),
                 WorkTimeTypes = R2HRComponentsHelper.WorkTimeTypes.OrderBy(t => t.Key)
                     .Select(t => new WorkTimeTypeDefinition { Id = t.Key, Name = t.Value.Item1 }).ToList()

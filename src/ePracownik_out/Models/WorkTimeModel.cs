@@ -126,7 +126,7 @@ namespace ePracownik_out.Models
 
     /// <summary>
     /// Dni karty pracy programu płacowego o tych samych godzinach: także rodzaj dnia (klucz
-    /// R2HRComponentsHelper.WorkTimeDayPatternsForNominalnWorkTime) i czas pracy w minutach.
+    /// R2HRComponentsHelper.WorkTimeDayPatternsForNominalWorkTime) i czas pracy w minutach.
     /// </summary>
     public class R2PWorkTimeDays : R2PWorkTimeHours
     {

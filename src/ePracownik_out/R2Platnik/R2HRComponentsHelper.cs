@@ -179,7 +179,7 @@ namespace ePracownik_out.R2Platnik
             Urodzony,
             UmowaOPrace,
             UmowaZlecenia,
-            UmowaOdzielo,
+            UmowaODzielo,
             BilansUrlopWypczynkowy,
             BilansUrlopWypoczynkowyNaZadanie,
             BilansEkwiwalentZaUrlopWypoczynkowy,
@@ -246,7 +246,7 @@ namespace ePracownik_out.R2Platnik
             ("Umowa o pracę", RodzajElementuZgrupowanego.UmowaOPrace, false, "id umowy", "wymiar czasu pracy", "kwota wynagrodzenia zasadniczego", "stanowisko", "data zawarcia umowy", "nr umowy");
         public static (string, List<int>, RodzajElementuZgrupowanego, bool) UmowaZlecenia => BuildElementKadrowyZgrupowany
             ("Umowa zlecenia", RodzajElementuZgrupowanego.UmowaZlecenia, false, "id umowy", "treść", "kwota", "data zawarcia umowy cywilnoprawnej", "nr umowy");
-        public static (string, List<int>, RodzajElementuZgrupowanego, bool) UmowaOdzielo => BuildElementKadrowyZgrupowany
+        public static (string, List<int>, RodzajElementuZgrupowanego, bool) UmowaODzielo => BuildElementKadrowyZgrupowany
             ("Umowa o dzieło", RodzajElementuZgrupowanego.UmowaODzielo, false, "id umowy", "treść", "kwota", "data zawarcia umowy cywilnoprawnej", "nr umowy");
         // Grupy kadrowe pracownika - bilans urlopów
         public static (string, List<int>, RodzajElementuZgrupowanego, bool) BilansUrlopWypczynkowy => BuildElementKadrowyZgrupowany
@@ -450,7 +450,7 @@ namespace ePracownik_out.R2Platnik
         /// Keyed by day-pattern id. The tuple holds the name, whether it counts as a working day,
         /// and a colour as a hex RGB string. Key 0 is the fallback "Nieokreślone".
         /// </summary>
-        public static Dictionary<int, (string, bool, string)> WorkTimeDayPatternsForNominalnWorkTime = new Dictionary<int, (string, bool, string)>()
+        public static Dictionary<int, (string, bool, string)> WorkTimeDayPatternsForNominalWorkTime = new Dictionary<int, (string, bool, string)>()
         {
             { 1, ("Święto", false, "#cd4121") },
             { 2, ("Dzień wolny", false, "#008200") },
