@@ -10,7 +10,6 @@ using ePracownik_out.Models;
 using Forte.Kadry.KDFAppCOMServer;
 using System.Data.SqlClient;
 using Forte.Kadry.KDFAppServices;
-using ePracownik_out.SharedClasses;
 using System.Net.Http;
 using System.Data;
 using ePracownik_out.Logging;

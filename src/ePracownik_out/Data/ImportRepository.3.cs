@@ -1,4 +1,3 @@
-using ePracownik_out.Data.Base;
 using ePracownik_out.Models;
 using ePracownik_out.R2Platnik;
 using System;
@@ -9,7 +8,6 @@ using System.Net;
 using System.Numerics;
 using System.Text;
 using System.Threading.Tasks;
-using static ePracownik_out.Data.Base.QueryGen;
 using ePracownik_out.Logging;
 
 namespace ePracownik_out.Data

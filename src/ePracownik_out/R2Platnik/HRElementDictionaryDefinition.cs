@@ -15,7 +15,3 @@ namespace Contract
         public string Query { get; set; }
     }
 }
-
-// Przestrzenie nazw importowane przez pliki projektu, bez własnych typów.
-namespace Persistance { }
-namespace ePracownik_out.SharedClasses { }

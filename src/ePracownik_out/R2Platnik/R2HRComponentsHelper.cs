@@ -1,6 +1,5 @@
 using Contract;
 using mxKD;
-using Persistance;
 using System;
 using System.Collections.Generic;
 using System.Linq;
