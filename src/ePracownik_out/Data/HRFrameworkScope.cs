@@ -7,6 +7,7 @@ using mxKD.xmlFormat;
 using Symfonia.Common.Application;
 using Symfonia.Common.Defs;
 using ePracownik_out.Models;
+using ePracownik_out.R2Platnik;
 using Forte.Kadry.KDFAppCOMServer;
 using System.Data.SqlClient;
 using Forte.Kadry.KDFAppServices;
@@ -621,7 +622,7 @@ namespace ePracownik_out.Data
                 kadrowe.WyczyscKolekcje();
                 // Values are read over the widest range, so the whole history of the element is
                 // returned.
-                kadrowe.DataObowiazywania(new DateTime(2000, 01, 01), new DateTime(9998, 12, 31));
+                kadrowe.DataObowiazywania(new DateTime(2000, 01, 01), R2PAPICommon.GetMaxKIPDateValue());
                 kadrowe.DodajElement(element.Nazwa);
                 
                 // kadrowe[0] is the number of rows. With more than one, every row and value is
@@ -642,7 +643,7 @@ namespace ePracownik_out.Data
                             // An open-ended value that is followed by another value is reported as
                             // ending the day before the next one starts. For example, a next value
                             // starting on the 10th gives a finish on the 9th.
-                            if (wartKadr.DataObowiazywaniaDo == new DateTime(9998, 12, 31) && kadrowe.get_LiczbaWartosci(0, vi) > (j + 1))
+                            if (wartKadr.DataObowiazywaniaDo == R2PAPICommon.GetMaxKIPDateValue() && kadrowe.get_LiczbaWartosci(0, vi) > (j + 1))
                             {
                                 var nextWartKadr = kadrowe.get_WartoscKadrowa(0, vi, j + 1);
                                 checkedEndDate = nextWartKadr.DataObowiazywaniaOd.AddDays(-1);
@@ -709,7 +710,7 @@ namespace ePracownik_out.Data
                     {
                         var wartKadr = kadrowe.get_WartoscKadrowa(0, 0, j);
                         checkedEndDate = wartKadr.DataObowiazywaniaDo;
-                        if (wartKadr.DataObowiazywaniaDo == new DateTime(9998, 12, 31) && kadrowe.get_LiczbaWartosci(0, 0) > (j + 1))
+                        if (wartKadr.DataObowiazywaniaDo == R2PAPICommon.GetMaxKIPDateValue() && kadrowe.get_LiczbaWartosci(0, 0) > (j + 1))
                         {
                             var nextWartKadr = kadrowe.get_WartoscKadrowa(0, 0, j + 1);
                             checkedEndDate = nextWartKadr.DataObowiazywaniaOd.AddDays(-1);
@@ -873,7 +874,7 @@ namespace ePracownik_out.Data
                                 // Ustawienie daty Finish
                                 if (hr.Finish == DateTime.MinValue)
                                 {
-                                    hr.Finish = new DateTime(9998, 12, 31);
+                                    hr.Finish = R2PAPICommon.GetMaxKIPDateValue();
                                 }
                                 hr.Status = false;
                                 employeeErr = $"Current employeeId: {hr.EmployeeId} , before employeeId: {prevEmployeeId}";
@@ -925,7 +926,7 @@ namespace ePracownik_out.Data
                                         // An open-ended newest row whose dates differ is closed
                                         // the day before hr.Start and saved, so the new row
                                         // follows it without overlap.
-                                        if (!goodDate && wzgr1.DataObowiazywaniaDo == new DateTime(9998, 12, 31))
+                                        if (!goodDate && wzgr1.DataObowiazywaniaDo == R2PAPICommon.GetMaxKIPDateValue())
                                         {
                                             wzgr1.DataObowiazywaniaDo = hr.Start.AddDays(-1);
                                             kadrowe.ZapiszZmiany();
@@ -1095,7 +1096,7 @@ namespace ePracownik_out.Data
                                 // Ustawienie daty Finish
                                 if (hr.Finish == DateTime.MinValue)
                                 {
-                                    hr.Finish = new DateTime(9998, 12, 31);
+                                    hr.Finish = R2PAPICommon.GetMaxKIPDateValue();
                                 }
                                 
                                 // Same per-employee batching as the grouped loop, using wart
@@ -1131,7 +1132,7 @@ namespace ePracownik_out.Data
                                             }
                                         }
 
-                                        if (!goodDate && wartDate.DataObowiazywaniaDo == new DateTime(9998, 12, 31))
+                                        if (!goodDate && wartDate.DataObowiazywaniaDo == R2PAPICommon.GetMaxKIPDateValue())
                                         {
                                             wartDate.DataObowiazywaniaDo = hr.Start.AddDays(-1);
                                             kadrowe.ZapiszZmiany();
@@ -1485,7 +1486,7 @@ namespace ePracownik_out.Data
                             // Ustawienie daty Finish
                             if (hr.Finish == DateTime.MinValue)
                             {
-                                hr.Finish = new DateTime(9998, 12, 31);
+                                hr.Finish = R2PAPICommon.GetMaxKIPDateValue();
                             }
                             // Unlike the grouped loop, the employee is reloaded for every record,
                             // and each record replaces the first value inside its own date range.
@@ -2385,7 +2386,7 @@ namespace ePracownik_out.Data
 
                 SqlCommand command = new SqlCommand(sql, con);
                 command.Parameters.AddWithValue("employeeId", EmployeeId);
-                command.Parameters.AddWithValue("maxDate", new DateTime(9998, 12, 31));
+                command.Parameters.AddWithValue("maxDate", R2PAPICommon.GetMaxKIPDateValue());
                 command.CommandTimeout = 120;
                 con.Open();
 
